@@ -490,7 +490,7 @@ public class GUIController : MonoBehaviour
 		
 		badScoreTransform.localScale = Vector3.one*2;
 		
-		ArrayList scoreArray = score.GetLastShotInfo();
+		Score.ShotInfo scoreArray = score.GetLastShotInfo();
 		int numInlineStars;
 		
 		Screenshot.DisplayScoreInfo(screenshot.textPrefab, badScoreTransform, scoreArray, 1, out numInlineStars);

@@ -148,7 +148,7 @@ public class Game : MonoBehaviour
 
 		eGameState state = characterStateController.GetState();
 		
-		if (state == eGameState.Wait)
+		if (state == eGameState.Stand)
 		{
 			UpdateVisibility();
 			if (lastHasTrackingObject) {
