@@ -168,10 +168,10 @@ public static class GameLevel
 		animationController.cameraSpaceRoot = cameraSpaceRoot;
 		animationController.ragdollController = ragdollController;
 		animationController.limbs = new Limb[] {
-			Limb(leftArm, leftLookAt, Target("HandTargetL", cameraSpaceRoot, -0.4f, true), 0),
-			Limb(rightArm, rightLookAt, Target("HandTargetR", cameraSpaceRoot, 0.4f, true), 1),
-			Limb(leftLeg, leftKnee, Target("FootTargetL", cameraSpaceRoot, -0.1f, false), 2),
-			Limb(rightLeg, rightKnee, Target("FootTargetR", cameraSpaceRoot, 0.1f, false), 3),
+			Limb(leftArm, leftLookAt, Target("HandTargetL", cameraSpaceRoot, -0.4f, 0.3f), 0),
+			Limb(rightArm, rightLookAt, Target("HandTargetR", cameraSpaceRoot, 0.4f, 0.3f), 1),
+			Limb(leftLeg, leftKnee, Target("FootTargetL", cameraSpaceRoot, -0.1f, -2), 2),
+			Limb(rightLeg, rightKnee, Target("FootTargetR", cameraSpaceRoot, 0.1f, -2), 3),
 		};
 		MaterialBlendController materialBlend = character.AddComponent<MaterialBlendController>();
 		materialBlend.arCamera = arCamera;
@@ -262,12 +262,10 @@ public static class GameLevel
 		return new Transform[] { a, b, Make(third, b, 0, -0.45f, 0).transform };
 	}
 
-	static Transform Target(string name, Transform cameraSpaceRoot, float x, bool hand)
+	static Transform Target(string name, Transform cameraSpaceRoot, float x, float y)
 	{
-		GameObject target = Make(name, cameraSpaceRoot, x, hand ? 0.3f : -2, 1);
-		if (hand) {
-			target.AddComponent<Rigidbody>();
-		}
+		GameObject target = Make(name, cameraSpaceRoot, x, y, 1);
+		target.AddComponent<Rigidbody>();
 		return target.transform;
 	}
 
