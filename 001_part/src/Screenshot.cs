@@ -291,9 +291,9 @@ public class Screenshot
 
 		float[] factors = new float[] { 1.3f, 1.7f, 2.2f, 3 };
 		int[] ranges = new int[] {10, 30, 80, 250, 1000};
-		// newCount indexes factors, which has four entries, so it must be 0 to 3. Example: a score
-		// of 20 with newCount 1 gives 34, which passes 10 and 30 for two stars.
-		float absValue = Mathf.Abs(scoreValue * factors[newCount]);
+		// newCount indexes factors; a score screen shows four rows, so four new rows take the last
+		// factor. Example: a score of 20 with newCount 1 gives 34, which passes 10 and 30 for two stars.
+		float absValue = Mathf.Abs(scoreValue * factors[Mathf.Min(newCount, factors.Length - 1)]);
 		starCount = 0;
 
 		// Check the values with the ranges and destroy the unneeded stars.
