@@ -92,4 +92,37 @@ public class MenuTests
 		Assert.Null(Play.Find("Menu(Clone)"));
 		Play.NoErrors();
 	}
+
+	static float PictureOffset(Transform picture, Vector3 start) => (picture.localPosition.x - start.x) / Play.Get<float>(CurrentMenu, "scrollablesDistance");
+
+	static void Drag(float pictures)
+	{
+		Play.Press(Play.Screen(0, -0.3f));
+		Input.mousePosition = Play.Screen(0, -0.3f) + new Vector3(pictures * 160, 0, 0);
+		Play.Frames(1);
+		Play.Release();
+		Play.Seconds(3);
+	}
+
+	[Fact]
+	public void J4_TipsPictures_ScrollWithADragAndSnapToWholePicturesWithinTheEnds()
+	{
+		Play.Load();
+		Play.Seconds(1.1f);
+		Play.Tap(0, -0.04f);
+		Play.Seconds(1.1f);
+		Transform picture = Play.Find("Picture03");
+		Vector3 start = picture.localPosition;
+		Drag(-0.6f);
+		Assert.Equal(-1, PictureOffset(picture, start), 2);
+		Drag(-0.3f);
+		Assert.Equal(-1, PictureOffset(picture, start), 2);
+		Drag(0.5f);
+		Assert.Equal(0, PictureOffset(picture, start), 2);
+		Drag(3);
+		Assert.Equal(0, PictureOffset(picture, start), 2);
+		Drag(-20);
+		Assert.Equal(-9, PictureOffset(picture, start), 2);
+		Play.NoErrors();
+	}
 }

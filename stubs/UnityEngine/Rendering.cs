@@ -76,7 +76,7 @@ namespace UnityEngine
 				if (text != null) {
 					string[] lines = (text.text ?? "").Split('\n');
 					float size = 0.1f * text.characterSize;
-					return new Bounds(transform.position, new Vector3(lines.Max(l => l.Length) * size, lines.Length * size, 0));
+					return new Bounds(transform.position, new Vector3(lines.Max(l => l.TrimEnd().Length) * size, lines.Length * size, 0));
 				}
 				MeshFilter filter = GetComponent<MeshFilter>();
 				Bounds world = new Bounds(transform.position, Vector3.zero);
@@ -182,7 +182,6 @@ namespace UnityEngine
 		public void SetMatrix(string property, Matrix4x4 value) { properties[property] = value; }
 		public void SetTexture(string property, Texture value) { properties[property] = value; }
 		public Texture GetTexture(string property) => properties.TryGetValue(property, out object v) ? (Texture)v : null;
-		public float GetFloat(string property) => properties.TryGetValue(property, out object v) ? (float)v : 0;
 	}
 
 	public class Texture : Object
