@@ -6,7 +6,6 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1;
 
 		public void Play() {}

@@ -264,8 +264,8 @@ namespace UnityEngine
 				}
 				return copy;
 			}
-			if (value.GetType().IsSerializable && value.GetType().IsClass && !(value is string) && !(value is Delegate)
-				&& value.GetType().Namespace == null) {
+			Type type = value.GetType();
+			if ((type.Attributes & TypeAttributes.Serializable) != 0 && type.IsClass && type.Namespace == null && !(value is Delegate)) {
 				object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
 				RemapFields(copy, copy.GetType(), map);
 				return copy;

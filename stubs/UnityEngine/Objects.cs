@@ -21,7 +21,6 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) => !IsNull(o);
 		public override bool Equals(object o) => ReferenceEquals(this, o);
 		public override int GetHashCode() => base.GetHashCode();
-		public override string ToString() => name + " (" + GetType().Name + ")";
 
 		internal Object ShallowCopy() => (Object)MemberwiseClone();
 
