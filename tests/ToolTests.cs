@@ -105,6 +105,7 @@ public class ToolTests
 		AnimationDebugOutput output = Add<AnimationDebugOutput>(go);
 		output.text = Add<GUIText>(go);
 		AnimationDebugOutput.rage = 12.5f;
+		AnimationDebugOutput.accumulatedRage = 0;
 		AnimationDebugOutput.cameraHealth = 1;
 		Engine.Step();
 		string[] lines = output.text.text.Split('\n');
