@@ -63,15 +63,31 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J8_Behaviour_ACloseCameraRaisesRageUntilTheCharacterActs()
+	public void J8_Behaviour_ACloseCameraRaisesRageAndTheCharacterActsOnIt()
 	{
 		Play.Start();
 		ArCamera.position = new Vector3(0, 2, -2.5f);
 		ArCamera.rotation = Quaternion.LookRotation(new Vector3(0, -1, 2.5f));
-		for (int i = 0; i < 3000 && Play.State.GetState() == eGameState.Stand && AnimationDebugOutput.rage == 0; i++) {
+		Animation looks = Play.State.GetComponent<Animation>();
+		Animation character = Play.Find<AnimationController>().GetComponent<Animation>();
+		System.Collections.Generic.HashSet<string> seen = new System.Collections.Generic.HashSet<string>();
+		for (int i = 0; i < 3000; i++) {
 			Play.Frames(1);
+			eGameState state = Play.State.GetState();
+			if (character["StandIdle3"].enabled) {
+				seen.Add("cut throat");
+			}
+			if (looks["StandLook3"].enabled) {
+				seen.Add(state == eGameState.SitIdle ? "look back" : "look");
+			}
+			if (AnimationDebugOutput.rage > 0) {
+				seen.Add("rage");
+			}
+			seen.Add(state.ToString());
+			seen.Add(Blend.GetShowCharacter1() ? "first look" : "second look");
 		}
-		Assert.True(AnimationDebugOutput.rage > 0 || Play.State.GetState() != eGameState.Stand);
+		Assert.Subset(seen, new System.Collections.Generic.HashSet<string> {
+			"rage", "cut throat", "look", "look back", "RunJump", "Hang", "SitIdle", "second look", "first look" });
 		Play.NoErrors();
 	}
 

@@ -148,6 +148,8 @@ public class ScoreTests
 			Play.Frames(1);
 		}
 		Assert.Contains(Achievements.kHang, Shot());
+		Play.SetState(eGameState.Fall);
+		Assert.Contains(Achievements.kFall, Shot());
 		Play.NoErrors();
 	}
 
@@ -170,7 +172,9 @@ public class ScoreTests
 		Play.SetState(eGameState.Throw);
 		Play.Seconds(2.5f);
 		Assert.Single(GameObject.FindGameObjectsWithTag("FlyingCup"));
-		Play.Seconds(1.5f);
+		Play.Seconds(0.4f);
+		Assert.Contains(Achievements.kFlyingCup, Shot());
+		Play.Seconds(1.1f);
 		Assert.InRange(Play.Gui.GetCameraHealth(), 0.3f, 0.75f);
 		Assert.True(Play.Get<GameObject>(Play.Gui, "brokenGlassDecal").active);
 		Assert.NotNull(Play.Find("BadScore(Clone)"));
