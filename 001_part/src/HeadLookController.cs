@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -39,7 +40,7 @@ public class HeadLookController : MonoBehaviour
 	/// </summary>
 	static Transform[] GetChain(BendingSegment segment)
 	{
-		System.Collections.Generic.List<Transform> chain = new System.Collections.Generic.List<Transform>();
+		List<Transform> chain = new List<Transform>();
 		for (Transform t = segment.lastTransform; t != null; t = t.parent) {
 			chain.Insert(0, t);
 			if (t == segment.firstTransform) {
