@@ -265,7 +265,7 @@ namespace UnityEngine
 				return copy;
 			}
 			Type type = value.GetType();
-			if ((type.Attributes & TypeAttributes.Serializable) != 0 && type.IsClass && type.Namespace == null && !(value is Delegate)) {
+			if (type.IsDefined(typeof(SerializableAttribute), false) && type.IsClass && type.Namespace == null && !(value is Delegate)) {
 				object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
 				RemapFields(copy, copy.GetType(), map);
 				return copy;
