@@ -70,12 +70,17 @@ public class PartsTests
 	}
 
 	[Fact]
-	public void HeadLook_TurnsTheChainTowardTheTargetWithinItsLimits()
+	public void HeadLook_TurnsTheChainTowardATargetToOneSideWithinMaxBendingAngle()
 	{
 		Transform[] chain = Chain();
 		Assert.Equal(30, Look(chain, side30, 1, 1), 1);
 		Assert.Equal(0.6f * 30, Yaw(chain[1]), 1);
 		Assert.Equal(45, Look(Chain(), new Vector3(8.66f, 1, 5), 1, 1), 1);
+	}
+
+	[Fact]
+	public void HeadLook_EffectWeightsScaleTheBendAndATargetBehindIsNotFollowed()
+	{
 		Assert.Equal(15, Look(Chain(), side30, 0.5f, 1), 1);
 		Assert.Equal(0, Look(Chain(), side30, 1, 0), 1);
 		Assert.Equal(0, Look(Chain(), new Vector3(1, 1, -5), 1, 1), 1);
