@@ -12,11 +12,11 @@ namespace UnityEngine
 		public void PlayOneShot(AudioClip clip, float volumeScale) {}
 	}
 
-	public enum ForceMode { Force, Impulse }
+	public enum ForceMode { Impulse }
 
 	public enum CollisionDetectionMode { Discrete, Continuous }
 
-	public enum PrimitiveType { Plane, Cube }
+	public enum PrimitiveType { Plane }
 
 	public class Rigidbody : Component
 	{

@@ -190,7 +190,7 @@ namespace UnityEngine
 		public virtual int height { get; }
 	}
 
-	public enum TextureFormat { ARGB32, RGB24 }
+	public enum TextureFormat { ARGB32 }
 
 	public class Texture2D : Texture
 	{
