@@ -64,6 +64,12 @@ public static class GameLevel
 	static Animation Animate(GameObject go, float seconds, params string[] names) =>
 		Animate(go, names.Select(n => Clip(n, seconds)).ToArray());
 
+	static GameObject Scaled(GameObject go, float scale)
+	{
+		go.transform.localScale = Vector3.one * scale;
+		return go;
+	}
+
 	static Text2D Text(GameObject go, Text2D textPrefab)
 	{
 		Text2D text = go.AddComponent<Text2D>();
@@ -115,7 +121,7 @@ public static class GameLevel
 			Frames("CupThrow", 920, 1100), Frames("SitIdle", 606, 681, WrapMode.Loop), Frames("SitIdle2", 688, 860),
 			Frames("SitIdle3", 1650, 1750), Frames("Hit", 870, 916), Clip("HitDelta", 1), Frames("RunJump1", 1200, 1240),
 			Frames("RunJump2", 1270, 1325), Frames("RunJump3", 1360, 1435), Frames("JumpUp", 400, 480),
-			Frames("JumpUpOneHand", 505, 600), Frames("JumpBack", 1490, 1620), Clip("Fall", 1), Clip("Punch", 1));
+			Frames("JumpUpOneHand", 505, 600), Frames("JumpBack", 1490, 1620), Clip("Fall", 1), Clip("Punch", 1)).playAutomatically = false;
 		Transform c = character.transform;
 		Transform pelvis = Make("CATRigPelvis", c, 0, 1, 0).transform;
 		Transform spine = Make("CATRigSpine", pelvis, 0, 0.3f, 0).transform;
@@ -123,8 +129,9 @@ public static class GameLevel
 		Transform neck = Make("CATRigNeck", hub, 0, 0.25f, 0).transform;
 		Transform[] leftArm = Chain(hub, "CATRigLArm1", "CATRigLArm2", "CATRigLArmPalm", 1);
 		Transform[] rightArm = Chain(hub, "CATRigRArm1", "CATRigRArm2", "CATRigRArmPalm", -1);
-		Drawn("Cup", rightArm[2], -0.1f, 0, 0);
-		Drawn("Cup02", rightArm[2], -0.1f, 0, 0);
+		Transform cup = Make("Cup", rightArm[2], -0.1f, 0, 0).transform;
+		Drawn("Cup", cup, 0, 0, 0);
+		Drawn("Cup02", cup, 0, 0, 0);
 		Transform[] leftLeg = Leg(pelvis, "CATRigLThigh", "CATRigLCalf", "CATRigLFoot", 1);
 		Transform[] rightLeg = Leg(pelvis, "CATRigRThigh", "CATRigRCalf", "CATRigRFoot", -1);
 		Transform leftLookAt = Drawn("CATRigLArm_IKLookAt", hub, 0.5f, 0, 0.3f).transform;
@@ -181,11 +188,12 @@ public static class GameLevel
 		materialBlend.character1Material = Plain();
 		materialBlend.character2Material = Plain();
 
-		// GUI camera: orthographic, so a tap maps straight to a world point.
+		// GUI camera: orthographic, so a tap maps straight to a world point; one unit is half the
+		// screen's height, as SpawnBrokenGlass places cracks.
 		GameObject guiCamera = Make("GUICamera", null, 100, 0, 0);
 		Camera guiCameraComponent = guiCamera.AddComponent<Camera>();
 		guiCameraComponent.orthographic = true;
-		guiCameraComponent.orthographicSize = 2;
+		guiCameraComponent.orthographicSize = 1;
 		guiCamera.AddComponent<AudioSource>();
 		Transform gui = guiCamera.transform;
 		GameObject noise = Drawn("Noise", gui, 0, 0, 1);
@@ -209,7 +217,7 @@ public static class GameLevel
 		GameObject errorScreen = Drawn("_AndroidPit-ErrorScreen", gui, 0, 0, 0.5f);
 		Text(Make("ErrorText", errorScreen.transform, 0, 0, 0), textPrefab).gameObject.active = false;
 		errorScreen.active = false;
-		cameraController.redDotMaterial = recDot.renderer.sharedMaterial;
+		cameraController.redDotMaterial = recDot.renderer.material;
 
 		GUIController guiController = guiCamera.AddComponent<GUIController>();
 		guiController.buttonClickSound = new AudioClip();
@@ -222,7 +230,7 @@ public static class GameLevel
 		stateController.charcter = character;
 		stateController.mainCamera = lens;
 		stateController.guiController = guiController;
-		Animate(characterState, 1, "StandActivateLook", "StandDeactivateLook", "StandDeactivateLookInstant", "StandLook1", "StandLook2", "StandLook3");
+		Animate(characterState, 1, "StandActivateLook", "StandDeactivateLook", "StandDeactivateLookInstant", "StandLook1", "StandLook2", "StandLook3").playAutomatically = false;
 		HeadLookController headLook = characterState.AddComponent<HeadLookController>();
 		headLook.rootNode = c;
 		headLook.segments = new BendingSegment[] {
@@ -237,8 +245,8 @@ public static class GameLevel
 		guiController.score = new Score { character = character, characterStateController = stateController, mainCamera = arCameraComponent };
 		guiController.screenshot = new Screenshot { scoreScreenPrefab = ScorePrefab("ScoreScreen", 4, true), textPrefab = textPrefab };
 		GameObject shake = Make("Shake", null, 0, 0, 0);
-		Animate(shake, 1, "Shake1", "ShakeMore");
-		Drawn("Hand", shake.transform, 0, 0, 0);
+		Animate(shake, 1, "Shake1", "ShakeMore").playAutomatically = false;
+		Scaled(Drawn("Hand", shake.transform, 0, 0, 0), 0.5f);
 		guiController.shake = new Shake { shakeGO = Prefab(shake) };
 
 		Game game = Make("Game", null, 0, 0, 0).AddComponent<Game>();
@@ -287,16 +295,16 @@ public static class GameLevel
 	static GameObject MenuPrefab()
 	{
 		GameObject menu = Make("Menu", null, 0, 0, 0);
-		Animate(menu, 1, "Start", "Finish", "HowStart", "HowEnd", "TipsStart", "TipsEnd", "AboutStart", "AboutEnd");
-		Transform foreground = Drawn("Foreground", menu.transform, 0, 0, 0).transform;
+		Animate(menu, 1, "Start", "Finish", "HowStart", "HowEnd", "TipsStart", "TipsEnd", "AboutStart", "AboutEnd").playAutomatically = false;
+		Transform foreground = Scaled(Drawn("Foreground", menu.transform, 0, 0, 0), 0.5f).transform;
 		Drawn("TextNext", foreground, 0.6f, -0.6f, -0.01f);
 		Drawn("TextHow", foreground, 0, 0.1f, 0);
 		Drawn("TextTips", foreground, 0, -0.04f, 0);
 		Drawn("TextAbout", foreground, 0, -0.19f, 0);
-		Drawn("Button", menu.transform, 0.6f, -0.6f, 0);
+		Scaled(Drawn("Button", menu.transform, 0.3f, -0.3f, 0), 0.5f);
 		for (int n = 1; n <= 12; n++) {
 			string index = n.ToString("00");
-			GameObject picture = Drawn("Picture" + index, menu.transform, n < 3 ? n - 1.5f : (n - 3) * 0.5f, n < 3 ? 0.6f : -0.4f, 0.1f);
+			GameObject picture = Scaled(Drawn("Picture" + index, menu.transform, n < 3 ? (n - 1.5f) / 2 : (n - 3) * 0.25f, n < 3 ? 0.3f : -0.2f, 0.1f), 0.5f);
 			if (n >= 3) {
 				Drawn("TutorialPicture" + index, picture.transform, 0, 0.17f, -0.05f);
 			}
@@ -309,7 +317,7 @@ public static class GameLevel
 		GameObject finalScore = Make("FinalScore", null, 0, 0, 0);
 		Animate(finalScore, 1, "Start", "Finish", "Picture00", "Picture01", "Picture02");
 		for (int i = 0; i < 3; i++) {
-			Drawn("Picture0" + i, finalScore.transform, (i - 1) * 0.6f, 0.6f, 0);
+			Scaled(Drawn("Picture0" + i, finalScore.transform, (i - 1) * 0.3f, 0.3f, 0), 0.5f);
 		}
 		Transform foreground = Rows(finalScore.transform, 7);
 		Drawn("Button", foreground, 0.6f, -0.6f, 0);
@@ -321,9 +329,9 @@ public static class GameLevel
 	static GameObject ScorePrefab(string name, int rows, bool picture)
 	{
 		GameObject score = Make(name, null, 0, 0, 0);
-		Animate(score, picture ? 3 : 1, picture ? "Take 001" : name);
+		Animate(score, picture ? Clip("Take 001", 3) : Clip(name, 1, WrapMode.ClampForever));
 		if (picture) {
-			Drawn("Picture", score.transform, 0, 0.3f, 0);
+			Scaled(Drawn("Picture", score.transform, 0, 0.15f, 0), 0.5f);
 		}
 		Transform foreground = Rows(score.transform, rows);
 		for (int i = 1; i <= 5; i++) {
@@ -334,7 +342,7 @@ public static class GameLevel
 
 	static Transform Rows(Transform parent, int rows)
 	{
-		Transform foreground = Drawn("Foreground", parent, 0, 0, 0).transform;
+		Transform foreground = Scaled(Drawn("Foreground", parent, 0, 0, 0), 0.5f).transform;
 		Drawn("ScoreText", foreground, 0.5f, 0.45f, 0);
 		for (int i = 0; i < rows; i++) {
 			Transform row = Drawn("ScoreInfoText0" + i, foreground, -0.3f, 0.2f - 0.1f * i, 0).transform;

@@ -110,9 +110,15 @@ public class GameTests
 		Wait(eGameState.SitIdle);
 
 		Play.SetState(eGameState.Hit);
+		float health = Play.Gui.GetCameraHealth();
+		while (Play.Gui.GetCameraHealth() == health) {
+			Play.Frames(1);
+		}
+		Vector3 hand = Play.Game.mainCamera.WorldToViewportPoint(Play.Find<AnimationController>().GetLimbPosition(0));
+		Vector3 shown = Play.Gui.camera.WorldToViewportPoint(Play.Find("BrokenGlass(Clone)").position);
+		Assert.True(new Vector2(hand.x - shown.x, hand.y - shown.y).magnitude < 0.01f, hand + " " + shown);
 		Wait(eGameState.SitIdle);
 		Assert.True(Play.Gui.GetCameraHealth() < 1);
-		Assert.True(Play.Get<GameObject>(Play.Gui, "brokenGlassDecal").active);
 
 		Play.SetState(eGameState.JumpBack);
 		Wait(eGameState.Stand);

@@ -50,8 +50,7 @@ public static class Play
 	public static void Seconds(float s) => Engine.Step((int)Math.Round(s / Engine.frameTime));
 
 	/// <summary>
-	/// Screen point of a point given in the local frame of the menu or final score, which the GUI
-	/// camera shows at twice their size.
+	/// Screen point of a point given in the local frame of the menu's or final score's Foreground.
 	/// </summary>
 	public static Vector3 Screen(float x, float y) => new Vector3(240 + 160 * x, 160 + 160 * y, 0);
 

@@ -169,9 +169,11 @@ public class ScoreTests
 	public void J12_FlyingCup_CracksTheGlassAndAtZeroHealthBreaksTheCamera()
 	{
 		Play.Start();
+		Play.Find<MaterialBlendController>().SetCharacter(false);
+		Play.Seconds(2);
 		Play.SetState(eGameState.Throw);
 		Play.Seconds(2.5f);
-		Assert.Single(GameObject.FindGameObjectsWithTag("FlyingCup"));
+		Assert.True(GameObject.FindGameObjectsWithTag("FlyingCup").Single().transform.Find("Cup02").gameObject.active);
 		Play.Seconds(0.4f);
 		Assert.Contains(Achievements.kFlyingCup, Shot());
 		Play.Seconds(1.1f);
@@ -246,7 +248,10 @@ public class ScoreTests
 		Assert.True(Play.Gui.screenshot.GetStars().Cast<int>().Single() <= 0);
 		Play.Seconds(1.4f);
 		Assert.NotNull(Play.Find("BadScore(Clone)"));
-		Play.Seconds(0.3f);
+		Play.Seconds(0.4f);
+		AnimationState back = Play.Find("BadScore(Clone)").animation["BadScore"];
+		Assert.True(back.speed < 0 && back.time > 0 && back.time < 1);
+		Play.Seconds(0.5f);
 		Assert.Null(Play.Find("BadScore(Clone)"));
 
 		Play.Gui.SetShakeActive(true, false);
@@ -268,11 +273,14 @@ public class ScoreTests
 			Play.Seconds(3.2f);
 		}
 		Play.Gui.ActivateGameDone();
-		Play.Seconds(1.2f);
+		FinalScore finalScore = Play.Get<FinalScore>(Play.Gui, "finalScore");
+		Play.Seconds(0.2f);
+		Play.Tap(-0.6f, 0.6f);
+		Assert.Null(Play.Get<AnimationState>(finalScore, "pictureAnimation"));
+		Play.Seconds(1);
 		Transform final = Play.Find("FinalScore(Clone)");
 		Assert.Equal("$" + Play.Gui.score.GetTotalScore(), final.Find("Foreground/ScoreText").GetComponentsInChildren<Text2D>()[0].text);
 		Assert.Null(final.Find("Picture01"));
-		FinalScore finalScore = Play.Get<FinalScore>(Play.Gui, "finalScore");
 
 		Play.Tap(-0.6f, 0.6f);
 		Assert.Equal("Picture00", Play.Get<AnimationState>(finalScore, "pictureAnimation").name);

@@ -64,7 +64,14 @@ public class ToolTests
 		Input.acceleration = new Vector3(0, -1, 0);
 		Engine.Step();
 		Assert.True((controller.transform.forward - new Vector3(0, -1, 0)).magnitude < 0.001f);
-		TrackableEventHandler.hasTrackingObject = false;
+
+		Play.Start();
+		Play.Track(TrackableBehaviour.Status.NOT_FOUND);
+		Play.Frames(1);
+		Application.platform = RuntimePlatform.Android;
+		Input.acceleration = new Vector3(0.1f, 0, 0.2f);
+		Play.Frames(1);
+		Assert.Equal(Color.black, Play.Get<GameObject>(Play.Gui, "recDot").renderer.sharedMaterial.color);
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
-// Plain stand-in for the engine (UnityEngine): animation states that advance with time. Clips are
-// placeholders with a name and a length; they hold no curves, so sampling moves no bones.
+// Plain stand-in for the engine (UnityEngine): animation states that advance with time, and the
+// default clip that plays when its object enters the level unless playAutomatically is off. Clips
+// are placeholders with a name and a length; they hold no curves, so sampling moves no bones.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,8 +39,10 @@ namespace UnityEngine
 	public class Animation : Behaviour, IEnumerable
 	{
 		List<AnimationState> states = new List<AnimationState>();
+		bool awoken;
 
 		public AnimationClip clip { get; set; }
+		public bool playAutomatically { get; set; } = true;
 		public bool animateOnlyIfVisible { get; set; } = true;
 
 		public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
@@ -80,6 +83,14 @@ namespace UnityEngine
 
 		public IEnumerator GetEnumerator() => states.ToList().GetEnumerator();
 
+		internal void Awake()
+		{
+			if (!awoken && playAutomatically && clip != null) {
+				Play(clip.name);
+			}
+			awoken = true;
+		}
+
 		internal void Advance(float deltaTime)
 		{
 			foreach (AnimationState state in states.Where(s => s.enabled)) {
@@ -93,6 +104,10 @@ namespace UnityEngine
 			}
 		}
 
-		internal override void OnCloned() { states = states.Select(s => s.Copy()).ToList(); }
+		internal override void OnCloned()
+		{
+			states = states.Select(s => s.Copy()).ToList();
+			awoken = false;
+		}
 	}
 }

@@ -85,6 +85,9 @@ namespace UnityEngine
 					Send(b, "Awake");
 				}
 			}
+			foreach (Animation a in go.components.OfType<Animation>()) {
+				a.Awake();
+			}
 		}
 
 		static void Send(MonoBehaviour b, string message)
