@@ -205,13 +205,13 @@ public static class GameLevel
 		Drawn("Foreground", gameUI, 0, -0.8f, 0);
 		Make("TotalScoreText", gameUI, -1.1f, -0.8f, 0);
 		for (int i = 0; i < 4; i++) {
-			Drawn("Corner" + i, gui, i % 2 == 0 ? -1.2f : 1.2f, i < 2 ? 0.8f : -0.8f, 3);
+			Drawn("Corner" + i, gui, i % 2 == 0 ? -0.87f : 0.87f, i < 2 ? 0.8f : -0.8f, 3);
 		}
-		GameObject recDot = Drawn("RecDot", gui, -1.3f, 0.9f, 3);
+		GameObject recDot = Drawn("RecDot", gui, -0.97f, 0.9f, 3);
 		Drawn("BrokenGlass", gui, 0, 0, 3).active = false;
-		Text(Make("Timer", gui, 1.1f, 0.9f, 3), textPrefab);
+		Text(Make("Timer", gui, 0.77f, 0.9f, 3), textPrefab);
 		Text(Make("TotalScore", gui, 0, 0, 3), textPrefab);
-		Drawn("Rec", gui, -1.1f, 0.9f, 3);
+		Drawn("Rec", gui, -0.77f, 0.9f, 3);
 		Drawn("LogoScreen", gui, 0, 0, 1);
 		Drawn("Instruction", gui, 0, -0.5f, 3);
 		GameObject errorScreen = Drawn("_AndroidPit-ErrorScreen", gui, 0, 0, 0.5f);

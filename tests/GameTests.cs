@@ -104,6 +104,8 @@ public class GameTests
 		Assert.True((Character.position - ArCamera.TransformPoint(new Vector3(0, -2, 1.1f))).magnitude < 0.1f);
 		Wait(eGameState.JumpUp, 2);
 		Wait(eGameState.SitIdle);
+		Play.Frames(1);
+		Assert.False(Play.Find<AnimationController>().limbs[2].IsPhysicsConnected());
 		Input.acceleration = new Vector3(0, 0.5f, -1);
 		Wait(eGameState.Hang, 0.1f);
 		Wait(eGameState.JumpUp, 2);

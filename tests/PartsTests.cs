@@ -28,6 +28,8 @@ public class PartsTests
 			Assert.True((limb.bone3.position - animation.cameraSpaceRoot.TransformPoint(limb.target.localPosition - new Vector3(0, 0.05f, 0))).magnitude < 0.01f);
 		}
 		Assert.Equal(1, animation.GetRagdollFactor());
+		Limb hand = animation.limbs[0];
+		Quaternion handOnBody = Quaternion.Inverse(hand.bone1.parent.rotation) * hand.bone3.rotation;
 
 		Transform ragdollRoot = Play.Find<RagdollController>().transform;
 		Play.Track(TrackableBehaviour.Status.NOT_FOUND);
@@ -36,6 +38,7 @@ public class PartsTests
 		Assert.True(Quaternion.Dot(ragdollRoot.rotation, camera.rotation) < 0.99f);
 		Play.Seconds(3.5f);
 		Assert.True(Mathf.Abs(Quaternion.Dot(ragdollRoot.rotation, camera.rotation)) > 0.9999f);
+		Assert.True(Mathf.Abs(Quaternion.Dot(Quaternion.Inverse(hand.bone1.parent.rotation) * hand.bone3.rotation, handOnBody)) > 0.9999f);
 		Play.NoErrors();
 	}
 

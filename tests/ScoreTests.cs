@@ -28,6 +28,8 @@ public class ScoreTests
 		Play.Start();
 		Play.Press(Play.Screen(0, 0));
 		Assert.True(Play.Find("Corner0").gameObject.active);
+		Assert.InRange(Play.Gui.camera.WorldToViewportPoint(Play.Find("Corner0").position).x, 0, 0.15f);
+		Assert.InRange(Play.Gui.camera.WorldToViewportPoint(Play.Find("Corner3").position).x, 0.85f, 1);
 		Play.Release();
 		Assert.Null(Play.Find("Corner0"));
 		Assert.Null(Play.Find("Rec"));
@@ -94,6 +96,8 @@ public class ScoreTests
 
 		Play.Seconds(0.5f);
 		Look(new Vector3(0, 3, -8.5f), new Vector3(20, 3, -5));
+		Assert.Equal(new[] { Achievements.kCharacterOffScreen }, Shot());
+		Look(new Vector3(0, 1, -8), new Vector3(0, 1, -16));
 		Assert.Equal(new[] { Achievements.kCharacterOffScreen }, Shot());
 		Play.NoErrors();
 	}

@@ -616,13 +616,10 @@ public class AnimationController : MonoBehaviour
 				|| gameState == eGameState.SitIdle
 				|| gameState == eGameState.JumpBack;
 		
-		var first = true;
 		foreach (var l in limbs)
 		{
 			l.ApplyIk(cameraSpaceRoot, animTime);
-			// Only the first limb receives the above-ground and legs-together flags.
-			l.UpdatePhysicsConnection(animTime, first && aboveGround, first && bringLegsTogether);
-			first = false;
+			l.UpdatePhysicsConnection(animTime, aboveGround, bringLegsTogether);
 		}
 
 	}

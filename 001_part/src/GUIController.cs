@@ -63,10 +63,10 @@ public class GUIController : MonoBehaviour
 		if(Game.SimulatePortrait())
 			correctAspect = (1.0f/correctAspect);
 		
-		// The width is expressed in a 320-unit-high frame, and the extra width past 480 is used to
-		// push off-centre children outward. For 16:9, the width is 568.9 and the shift is 0.518.
+		// The width is expressed in a 320-unit-high frame, and its excess over 320, in 480ths, pushes
+		// off-centre children outward: 0.333 at 480x320; for 16:9 the width is 568.9 and the shift 0.518.
 		// Children within 0.01 of the centre, and the instruction, do not move.
-		float width = 480 / correctAspect;
+		float width = 320 / correctAspect;
 		float correctFactor = (width-320)/480;
 		
 		foreach(Transform child in transform)
@@ -74,7 +74,7 @@ public class GUIController : MonoBehaviour
 			Vector3 pos = child.localPosition;
 			if(Mathf.Abs(pos.x)>0.01 && child != instruction)
 			{
-				pos.x -= pos.x>0? correctFactor : -correctFactor;
+				pos.x += pos.x>0? correctFactor : -correctFactor;
 				child.localPosition = pos;
 			}
 		}

@@ -16,6 +16,7 @@ public class HeadAim
 		headLookController = c;
 		cameraTransform = camera;
 		ragdollControllerTransform = ragdollController;
+		lastPosition = ragdollController.forward;
 	}
 	
 	public void LateUpdate (float characterAnimationLookFactor, float animationCurveLookFactor,
@@ -62,9 +63,8 @@ public class HeadAim
 			if (smoothLookDirection.magnitude > 0.55f) {
 			   	target += localSmoothLookDirection * invFactor;
 			}
-			
-			lastPosition = currentPosition;
 		}
+		lastPosition = ragdollControllerTransform.forward;
 		
 		// A lookAtMarketFactor of 1 puts the target at the world origin; 0.5 halves the camera
 		// position.

@@ -28,8 +28,8 @@ public class Limb
 	{
 		positionBone2 = bone2.localPosition;
 		positionBone3 = bone3.localPosition;
-		// This is a world rotation, and ApplyIk blends bone3 back toward it in world space.
-		rotationBone3 = bone3.rotation;
+		// Kept relative to the body above bone1, so the end bone follows the body as it turns.
+		rotationBone3 = Quaternion.Inverse(bone1.parent.rotation) * bone3.rotation;
 
 		// On se fiche de voir les IK targets
 		Object.Destroy(bone2target.renderer);
@@ -66,7 +66,8 @@ public class Limb
 
 			IKSolver.Solve(bone1, bone2, bone3, solveTarget, bone2target.position);
 
-			bone3.rotation = fullIk ? rotationBone3 : Quaternion.Lerp(bone3.rotation, rotationBone3, ikFactor);
+			Quaternion restRotation = bone1.parent.rotation * rotationBone3;
+			bone3.rotation = fullIk ? restRotation : Quaternion.Lerp(bone3.rotation, restRotation, ikFactor);
 		}
 	}
 

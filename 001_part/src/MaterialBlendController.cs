@@ -100,9 +100,11 @@ public class MaterialBlendController : MonoBehaviour
 		Debug.Log("SetVisible: " + v);
 		fadeStage = v ? FadeStage.FadeIn : FadeStage.FadeOut;
 		SetFadeMaterial();
-		// A fade already running keeps its remaining time instead of restarting.
+		// A fade already running goes on from the current visibility instead of restarting.
 		if (fadeTime <= 0) {
 			fadeTime = kFadeTime;
+		} else {
+			fadeTime = kFadeTime * (v ? 1f - visibilityAlpha : visibilityAlpha);
 		}
 		fadeSpeedFactor = 1f;
 	}
@@ -172,6 +174,7 @@ public class MaterialBlendController : MonoBehaviour
 				// FadeOut ends still on the fade shader at alpha 0.
 				if (fadeStage == FadeStage.FadeIn || fadeStage == FadeStage.Morph) {
 					SetNormalMaterial();
+					visibilityAlpha = 1f;
 				}
 				fadeStage = FadeStage.Done;
 			}

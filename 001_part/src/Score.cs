@@ -211,7 +211,7 @@ public class Score {
 	static bool IsVisibleNode(Camera camera, Transform t) {
 		Vector3 pos = camera.WorldToViewportPoint(t.position);
 		
-		return pos.x > 0.0f && pos.x < 1.0f && pos.y > 0.0f && pos.y < 1.0f;
+		return pos.z > 0.0f && pos.x > 0.0f && pos.x < 1.0f && pos.y > 0.0f && pos.y < 1.0f;
 	}
 	
 	static bool IsVisibleAllHierarchy(Camera camera, Transform[] nodes) {
@@ -300,8 +300,8 @@ public class Score {
 	}
 	
 	static float BorderFactor(float min, float max, float border) {
-		// Smallest margin to the viewport edge on this axis, as a share of the border width; below
-		// 1.0 the part fills the frame closer than the border.
+		// Larger of the two margins to the viewport edges on this axis, as a share of the border
+		// width; below 1.0 the part fills the frame on this axis, closer than the border on both sides.
 		return  Mathf.Max(min, 1.0f - max) / border;
 	}
 	
