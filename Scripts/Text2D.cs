@@ -39,25 +39,25 @@ public class Text2D : MonoBehaviour {
         string[] strArray = str.Split(new char[0]);
         this.firstChar = int.Parse(strArray[0]);
         this.lastChar = int.Parse(strArray[1]);
-        // num3 turns atlas pixels into local units. fontSize 1 on a 512-wide texture makes a
+        // pixelSize turns atlas pixels into local units. fontSize 1 on a 512-wide texture makes a
         // 32-pixel glyph 0.0625 units.
-        float num3 = fontSize / width;
+        float pixelSize = fontSize / width;
         this.chars = new Char[(this.lastChar - this.firstChar) + 1];
         for (int i = 0; i < this.chars.Length; i++) {
             str = reader.ReadLine();
             strArray = str.Split(new char[0]);
             float x = int.Parse(strArray[1]);
             float y = int.Parse(strArray[2]);
-            float num6 = int.Parse(strArray[3]);
-            float num7 = int.Parse(strArray[4]);
-            float num8 = int.Parse(strArray[5]);
+            float glyphWidth = int.Parse(strArray[3]);
+            float glyphHeight = int.Parse(strArray[4]);
+            float glyphOffsetY = int.Parse(strArray[5]);
             Char character = new Char {
-                width = num6 * num3, 
-                vertices = new Vector3[] { new Vector3(0f, num8, 0f), new Vector3(num6, num8, 0f), new Vector3(num6, num8 + num7, 0f), new Vector3(0f, num8 + num7, 0f) }, 
-                uvs = new Vector2[] { new Vector2(x, y), new Vector2(x + num6, y), new Vector2(x + num6, y + num7), new Vector2(x, y + num7) }
+                width = glyphWidth * pixelSize, 
+                vertices = new Vector3[] { new Vector3(0f, glyphOffsetY, 0f), new Vector3(glyphWidth, glyphOffsetY, 0f), new Vector3(glyphWidth, glyphOffsetY + glyphHeight, 0f), new Vector3(0f, glyphOffsetY + glyphHeight, 0f) }, 
+                uvs = new Vector2[] { new Vector2(x, y), new Vector2(x + glyphWidth, y), new Vector2(x + glyphWidth, y + glyphHeight), new Vector2(x, y + glyphHeight) }
             };
             for (int j = 0; j < 4; j++) {
-                character.vertices[j] *= num3;
+                character.vertices[j] *= pixelSize;
                 character.uvs[j].x /= width;
                 character.uvs[j].y /= height;
             }
@@ -65,10 +65,10 @@ public class Text2D : MonoBehaviour {
         }
         str = reader.ReadLine();
         strArray = str.Split(new char[0]);
-        this.lineSize = int.Parse(strArray[0]) * num3;
-        this.lineSpacing = int.Parse(strArray[1]) * num3;
-        this.spaceSize = int.Parse(strArray[2]) * num3;
-        this.borderSize = int.Parse(strArray[3]) * num3;
+        this.lineSize = int.Parse(strArray[0]) * pixelSize;
+        this.lineSpacing = int.Parse(strArray[1]) * pixelSize;
+        this.spaceSize = int.Parse(strArray[2]) * pixelSize;
+        this.borderSize = int.Parse(strArray[3]) * pixelSize;
     }
     
     private void Awake() {
@@ -87,16 +87,15 @@ public class Text2D : MonoBehaviour {
     private void SetText(string str) {
         if (text_ != str) {
             this.text_ = str;
-            // a counts lines and c counts glyphs that need quads. Spaces and newlines get no
-            // vertices.
-            int a = 1;
-            int c = 0;
+            // Spaces and newlines get no vertices, so only other glyphs are counted for quads.
+            int lineCount = 1;
+            int glyphCount = 0;
             for (int i = 0; i < this.text_.Length; i++) {
                 char ch = this.text_[i];
             	if (ch == '\n') {
-            		a++;
+            		lineCount++;
             	} else if (ch != ' ') {
-                    c++;
+                    glyphCount++;
                 }
             }
             if (this.mesh == null) {
@@ -104,92 +103,90 @@ public class Text2D : MonoBehaviour {
             }
             this.mesh.Clear();
             ArrayList list = new ArrayList();
-            int num4 = c * 4;
-            Vector3[] vertices = new Vector3[num4];
-            Vector2[] uv = new Vector2[num4];
-            float num5 = 0f;
+            int vertexCount = glyphCount * 4;
+            Vector3[] vertices = new Vector3[vertexCount];
+            Vector2[] uv = new Vector2[vertexCount];
+            float penX = 0f;
             // y is the bottom of the first line. Top puts that line's top at 0, and Center raises
             // it by half the block height. For example, 3 lines with lineSize 1 and spacing 0.2
             // give y = -1 + 1.6 = 0.6.
             float y = -this.lineSize;
             if (this.verticalAlignment == eVerticalAlignment.Center) {
-                y += ((this.lineSize * a) + (this.lineSpacing * (a - 1))) / 2f;
+                y += ((this.lineSize * lineCount) + (this.lineSpacing * (lineCount - 1))) / 2f;
             } else if (this.verticalAlignment == eVerticalAlignment.Bottom) {
-                y += ((this.lineSize * a) + (this.lineSpacing * (a - 1)));
+                y += ((this.lineSize * lineCount) + (this.lineSpacing * (lineCount - 1)));
             }
-            bool flag = true;
-            int num6 = 0;
+            bool lineStart = true;
+            int vertexIndex = 0;
             for (int j = 0; j < this.text.Length; j++) {
-                char ch2 = this.text[j];
-                if (ch2 == ' ') {
-                    num5 += this.spaceSize;
-                } else if (ch2 == '\n') {
+                char ch = this.text[j];
+                if (ch == ' ') {
+                    penX += this.spaceSize;
+                } else if (ch == '\n') {
                     // A Line records the pen width and the last vertex written, so alignment can
                     // shift its vertices. An empty line repeats the previous lastVertex and so
                     // covers no vertices.
-                    list.Add(new Line(num5, num6 - 1));
+                    list.Add(new Line(penX, vertexIndex - 1));
                     y -= this.lineSize + this.lineSpacing;
-                    num5 = 0f;
-                    flag = true;
+                    penX = 0f;
+                    lineStart = true;
                 } else {
                     // borderSize is taken off both sides of each glyph so atlas padding does not
-                    // widen the text. charSpacing goes only between glyphs on the same line, and
-                    // flag marks the line start.
-                    num5 -= this.borderSize;
-                    if (!flag) {
-                        num5 += this.charSpacing;
+                    // widen the text. charSpacing goes only between glyphs on the same line.
+                    penX -= this.borderSize;
+                    if (!lineStart) {
+                        penX += this.charSpacing;
                     } else {
-                        flag = false;
+                        lineStart = false;
                     }
-                    int index = Convert.ToInt32(ch2);
+                    int index = Convert.ToInt32(ch);
                     if ((index < this.firstChar) || (index > this.lastChar)) {
-                        Debug.LogError("Unknown sysmbol: " + ch2);
+                        Debug.LogError("Unknown sysmbol: " + ch);
                         return;
                     }
                     index -= this.firstChar;
-                    Char ch3 = this.chars[index];
+                    Char glyph = this.chars[index];
                     for (int k = 0; k < 4; k++) {
-                        vertices[num6 + k] = ch3.vertices[k];
-                        vertices[num6 + k].x += num5;
-                        vertices[num6 + k].y += y;
-                        uv[num6 + k] = ch3.uvs[k];
+                        vertices[vertexIndex + k] = glyph.vertices[k];
+                        vertices[vertexIndex + k].x += penX;
+                        vertices[vertexIndex + k].y += y;
+                        uv[vertexIndex + k] = glyph.uvs[k];
                     }
-                    num6 += 4;
-                    num5 += ch3.width - this.borderSize;
+                    vertexIndex += 4;
+                    penX += glyph.width - this.borderSize;
                 }
             }
-            list.Add(new Line(num5, num6 - 1));
+            list.Add(new Line(penX, vertexIndex - 1));
             // Right shifts each line left by its full width, and Center by half of it.
             if (this.horizontalAlignment != eHorizontalAlignment.Left) {
-                int num8 = 0;
+                int firstVertex = 0;
                 foreach (Line line in list) {
-                    float num9 = line.width;
+                    float shift = line.width;
                     if (this.horizontalAlignment == eHorizontalAlignment.Center) {
-                        num9 /= 2f;
+                        shift /= 2f;
                     }
                     // Covers the vertices from the end of the previous line up to this line's
                     // lastVertex.
-                    for (int m = num8; m <= line.lastVertex; m++) {
-                        vertices[m].x -= num9;
+                    for (int m = firstVertex; m <= line.lastVertex; m++) {
+                        vertices[m].x -= shift;
                     }
-                    num8 = line.lastVertex + 1;
+                    firstVertex = line.lastVertex + 1;
                 }
             }
             this.mesh.vertices = vertices;
             this.mesh.uv = uv;
             // Each quad has corners bottom-left, bottom-right, top-right and top-left. Its two
             // triangles index 0-2-1 and 2-0-3.
-            int num10 = c * 6;
-            int[] triangles = new int[num10];
-            for (int i = 0; i < c; i++) {
-                int num12 = i * 4;
-                int num13 = i * 6;
-                triangles[num13] = num12;
-                triangles[num13 + 1] = num12 + 2;
-                triangles[num13 + 2] = num12 + 1;
-                triangles[num13 + 3] = num12 + 2;
-                triangles[num13 + 4] = num12;
-                triangles[num13 + 5] = num12 + 3;
+            int[] triangles = new int[glyphCount * 6];
+            for (int i = 0; i < glyphCount; i++) {
+                int vertex = i * 4;
+                int triangle = i * 6;
+                triangles[triangle] = vertex;
+                triangles[triangle + 1] = vertex + 2;
+                triangles[triangle + 2] = vertex + 1;
+                triangles[triangle + 3] = vertex + 2;
+                triangles[triangle + 4] = vertex;
+                triangles[triangle + 5] = vertex + 3;
             }
             this.mesh.triangles = triangles;
         }
