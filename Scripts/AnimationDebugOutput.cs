@@ -51,17 +51,17 @@ public class AnimationDebugOutput : MonoBehaviour {
                 int fps = (int) (1f / dt);
                 // A lerp of 0.03 per frame smooths the readout. For example, an average of 30 plus
                 // a 60 fps frame gives 30.9.
-                m_fps = Mathf.Lerp(m_fps, (float) fps, 0.03f);
+                m_fps = Mathf.Lerp(m_fps, fps, 0.03f);
             }
             int avgFps = (int) m_fps;
             text.text += avgFps + " " + dt + "\n";
         }
         if (show) {
-            string str2 = string.Empty;
-            str2 = str2 + "\nRage: " + rage.ToString("00.00") + " " + accumulatedRage.ToString("00.00");
-            str2 = str2 + " Camera: "+(int)(cameraHealth*100);			
-            str2 = str2 + "\n\n";
-            str2 += "E Wght Time Time           L A Name\n";
+            string output = string.Empty;
+            output = output + "\nRage: " + rage.ToString("00.00") + " " + accumulatedRage.ToString("00.00");
+            output = output + " Camera: "+(int)(cameraHealth*100);			
+            output = output + "\n\n";
+            output += "E Wght Time Time           L A Name\n";
             foreach (AnimationState state in animation) {
                 if (state.enabled) {
                     // normalizedTime is first folded into [0,2), including negative times, so
@@ -91,9 +91,7 @@ public class AnimationDebugOutput : MonoBehaviour {
                             f %= 1f;
                             break;
                     }
-                    string str3 = str2;
-
-                    str2 = str3 +
+                    output +=
                           String.Format("{0} {1:0.00} {2:0.00} <{5}> {3,3:G} {6} {4}\n",
                                         (!state.enabled) ? " " : "X",
                                         state.weight,
@@ -104,7 +102,7 @@ public class AnimationDebugOutput : MonoBehaviour {
                                         (state.blendMode != AnimationBlendMode.Additive) ? " " : "X");
                 }
             }
-            text.text += str2;
+            text.text += output;
         }
         Profiler.debugOutput.Close();
         lastRealtimeSinceStartup = Time.realtimeSinceStartup;

@@ -19,17 +19,17 @@ public class GUINumber : MonoBehaviour {
     void Start() {
         createdDigits = new ArrayList();
         for (int i = 0; i < digitNumber; i++) {
-            GameObject obj2 = (GameObject) Instantiate(prefabQuad, Vector3.zero, Quaternion.identity);
-            obj2.layer = base.gameObject.layer;
+            GameObject digit = (GameObject) Instantiate(prefabQuad, Vector3.zero, Quaternion.identity);
+            digit.layer = base.gameObject.layer;
             // Each quad gets its own material copy, so changing one offset leaves the others
             // alone.
-            Material material = new Material(obj2.renderer.material);
-            obj2.renderer.material = material;
-            obj2.transform.parent = base.transform;
+            Material material = new Material(digit.renderer.material);
+            digit.renderer.material = material;
+            digit.transform.parent = base.transform;
             // Quad i sits i*characterSpacing to the left, so index 0 is the rightmost character.
-            obj2.transform.localPosition = new Vector3(-i * characterSpacing, 0f, 0f);
-            obj2.transform.localScale = Vector3.one * scale;
-            createdDigits.Add(obj2);
+            digit.transform.localPosition = new Vector3(-i * characterSpacing, 0f, 0f);
+            digit.transform.localScale = Vector3.one * scale;
+            createdDigits.Add(digit);
         }
         // lastText starts null, so this empty string always passes the check and blanks every
         // quad.
@@ -37,10 +37,10 @@ public class GUINumber : MonoBehaviour {
     }
     
     public void SetText(string text) {
-        if (!(lastText == text)) {
+        if (lastText != text) {
             lastText = text;
-            for (int num = 0; num < createdDigits.Count; num++) {
-                GameObject go = (GameObject) createdDigits[num];
+            for (int i = 0; i < createdDigits.Count; i++) {
+                GameObject go = (GameObject) createdDigits[i];
                 // Every quad is blanked first, so a shorter string leaves no stale digits.
                 PrintChar(go.renderer.material, 32);
             }
@@ -51,10 +51,10 @@ public class GUINumber : MonoBehaviour {
                 if ((c >= '0') && (c <= '9')) {
                     // Digits become 0-9 to match the switch cases. ':', '*' and ' ' keep their
                     // char codes.
-                    c = (char) (c - 0x30);
+                    c = (char) (c - '0');
                 }
-                GameObject obj3 = (GameObject) createdDigits[i];
-                PrintChar(obj3.renderer.material, c);
+                GameObject digit = (GameObject) createdDigits[i];
+                PrintChar(digit.renderer.material, c);
             }
         }
     }

@@ -13,19 +13,18 @@ public class HSVInspector : MonoBehaviour {
     private bool lightmapsOn = true;
     
     void Start() {
-        // 0x18 requests a 24-bit depth buffer.
-        RenderTexture texture = new RenderTexture(480, 320, 0x18);
+        RenderTexture texture = new RenderTexture(480, 320, 24);
         texture.name = "_ColorTexture";
         // Only cameras that exist now are redirected. _ColorCamera is created afterwards, so it
         // still renders to the screen.
-        UnityEngine.Object[] objArray = UnityEngine.Object.FindObjectsOfType(typeof(Camera));
-        foreach (UnityEngine.Object obj4 in objArray) {
-            Camera camera = (Camera) obj4;
+        UnityEngine.Object[] cameras = UnityEngine.Object.FindObjectsOfType(typeof(Camera));
+        foreach (UnityEngine.Object cameraObject in cameras) {
+            Camera camera = (Camera) cameraObject;
             camera.targetTexture = texture;
         }
         this.renderTargetMaterial = new Material(Shader.Find("HSVInspector"));
         this.renderTargetMaterial.mainTexture = texture;
-        float num = 10f;
+        float planeHeight = 10f;
         int layer = 30;
         this.plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
         this.plane.name = "_ColorPlane";
@@ -34,23 +33,23 @@ public class HSVInspector : MonoBehaviour {
         this.plane.transform.localPosition = new Vector3(0f, 0f, 10f);
         // The plane primitive spans 10 units, hence the division by 10. 480x320 gives 15 x 10
         // units, matching orthographic size 5, which is 10 units tall.
-        this.plane.transform.localScale = new Vector3(((num * texture.width) / ((float) texture.height)) / 10f, 1f, num / 10f);
+        this.plane.transform.localScale = new Vector3(((planeHeight * texture.width) / texture.height) / 10f, 1f, planeHeight / 10f);
         this.plane.transform.localEulerAngles = new Vector3(90f, 180f, 0f);
-        GameObject obj2 = new GameObject();
-        obj2.name = "_ColorCamera";
-        obj2.AddComponent(typeof(Camera));
-        Camera camera2 = obj2.camera;
-        camera2.name = "_ColorCamera";
+        GameObject colorCameraObject = new GameObject();
+        colorCameraObject.name = "_ColorCamera";
+        colorCameraObject.AddComponent(typeof(Camera));
+        Camera colorCamera = colorCameraObject.camera;
+        colorCamera.name = "_ColorCamera";
         // Sees only layer 30, where the plane lives.
-        camera2.cullingMask = ((int) 1) << layer;
-        camera2.orthographic = true;
-        camera2.orthographicSize = num / 2f;
+        colorCamera.cullingMask = 1 << layer;
+        colorCamera.orthographic = true;
+        colorCamera.orthographicSize = planeHeight / 2f;
     }
     
     private void SetMode(int m) {
         this.mode = m;
-        this.renderTargetMaterial.SetFloat("_Mode", (float) this.mode);
-        this.plane.renderer.material.SetFloat("_Mode", (float) this.mode);
+        this.renderTargetMaterial.SetFloat("_Mode", this.mode);
+        this.plane.renderer.material.SetFloat("_Mode", this.mode);
     }
     
     void Update() {
