@@ -116,7 +116,7 @@ public class AnimationController : MonoBehaviour
 			float y = v.magnitude;
 			// Elevation of the camera above the character in degrees, from its height (z) over its
 			// horizontal distance (y).
-			float angle = 180 / Mathf.PI * Mathf.Atan2(z, y);
+			float angle = Mathf.Rad2Deg * Mathf.Atan2(z, y);
 
 			// jump_1 : shortest, highest
 			// jump_2 : middle, not so high

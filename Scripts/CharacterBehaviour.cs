@@ -249,7 +249,7 @@ public class CharacterBehaviour
   private bool TryChangeCharacter(bool positiveAction, float delay) {
     if (materialBlendController.GetShowCharacter1() == positiveAction) return false;
 
-    int changesIndex = (int)Math.Min((int)(rage / 0.3f), 2);
+    int changesIndex = Math.Min((int)(rage / 0.3f), 2);
     if(positiveAction) {
       changesIndex = 2 - changesIndex;
     }
@@ -317,7 +317,7 @@ public class CharacterBehaviour
   private void TriggerNegativeAction(bool takeShot) {
     if(state == eGameState.Stand) {
       if (TrackableEventHandler.hasTrackingObject) {
-        int standNegativeIndex = (int)Math.Min((int)(rage / 0.2f), 3);
+        int standNegativeIndex = Math.Min((int)(rage / 0.2f), 3);
         float[] standNegativeOptionsProbabilities = null;
         switch(standNegativeIndex) {
         case 0:
@@ -361,7 +361,7 @@ public class CharacterBehaviour
     if(state == eGameState.SitIdle) {
       TryChangeCharacter(true, 0.1f);
       if (TrackableEventHandler.hasTrackingObject) {
-        int sitIdleIndex = (int)Math.Min((int)(rage / 0.25f), 3);
+        int sitIdleIndex = Math.Min((int)(rage / 0.25f), 3);
         float[] sitPositiveProbabilities = null;
         switch(sitIdleIndex) {
         case 0:

@@ -7,5 +7,5 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     private UnityEngine.Color oldLightAmbient;
     private UnityEngine.Color oldLightColor;
     private int oldLightType;
-    private UnityEngine.Texture texture;
+    private UnityEngine.Texture2D texture;
 }

@@ -21,10 +21,10 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
                 var ry = z / height;
                 // rx runs from 0 up to 255/256, so lx climbs from 0 towards 0.5 along x. For
                 // example, at x = 128, rx = 0.5 and lx = sin(pi/4) * 0.5, about 0.354.
-                var lx = UnityEngine.Mathf.Sin(rx * 3.1415927f / 2.0f) * 0.5f;
+                var lx = UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f) * 0.5f;
                 // The power of 24 keeps ly near zero except close to the top row. At ry = 0.5 it
                 // is about 0.707^24 * 0.25, roughly 6e-5.
-                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * 3.1415927f / 2.0f), 24.0f) * 0.25f;
+                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 24.0f) * 0.25f;
                 // Ambient and light colour are multiplied by a colour with zero alpha, so only ly
                 // sets the alpha of the pixel.
                 tex.SetPixel(x, z, this.lightAmbient * 0.75f * new UnityEngine.Color(1.0f, 1.0f, 1.0f, 0.0f) + this.lightColor * new UnityEngine.Color(lx, lx, lx, 0.0f) + new UnityEngine.Color(ly, ly, ly, ly));
@@ -40,8 +40,8 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
                 // This is mirrored along x compared with FillLight1, so it is brightest at x = 0.
                 var rx = 1.0f - (x) / width;
                 var ry = z / height;
-                var lx = UnityEngine.Mathf.Sin(rx * 3.1415927f / 2.0f) * 0.5f;
-                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * 3.1415927f / 2.0f), 64.0f) * 0.15f;
+                var lx = UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f) * 0.5f;
+                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 64.0f) * 0.15f;
                 tex.SetPixel(x, z, this.lightAmbient * 0.75f * new UnityEngine.Color(1.0f, 1.0f, 1.0f, 0.0f) + this.lightColor * new UnityEngine.Color(lx, lx, lx, 0.0f) + new UnityEngine.Color(ly, ly, ly, ly));
             }
         }
@@ -54,8 +54,8 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
                 float height = tex.height;
                 var rx = 1.0f - (x) / width;
                 var ry = z / height;
-                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * 3.1415927f / 2.0f), 16.0f) * 0.5f;
-                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * 3.1415927f / 2.0f), 32.0f) * 0.1f;
+                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f), 16.0f) * 0.5f;
+                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 32.0f) * 0.1f;
                 tex.SetPixel(x, z, this.lightAmbient * 0.75f * new UnityEngine.Color(1.0f, 1.0f, 1.0f, 0.0f) + this.lightColor * new UnityEngine.Color(lx, lx, lx, 0.0f) + new UnityEngine.Color(ly, ly, ly, ly));
             }
         }
@@ -70,8 +70,8 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
                 // The vertical term is flipped here, so the highlight sits at the bottom row, z =
                 // 0.
                 var ry = 1.0f - z / height;
-                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * 3.1415927f / 2.0f), 1.0f) * 0.2f;
-                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * 3.1415927f / 2.0f), 32.0f) * 0.5f;
+                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f), 1.0f) * 0.2f;
+                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 32.0f) * 0.5f;
                 tex.SetPixel(x, z, this.lightAmbient * 0.9f * new UnityEngine.Color(1.0f, 1.0f, 1.0f, 0.0f) + this.lightColor * new UnityEngine.Color(lx, lx, lx, 0.0f) + new UnityEngine.Color(ly, ly, ly, ly));
             }
         }
@@ -86,8 +86,8 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
                 // is about 0.707 at the right edge.
                 var rx = UnityEngine.Mathf.Sin(3.926991f * x / width);
                 var ry = z / height;
-                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * 3.1415927f / 2.0f), 1.0f) * 0.7f;
-                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * 3.1415927f / 2.0f), 32.0f) * 0.3f;
+                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f), 1.0f) * 0.7f;
+                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 32.0f) * 0.3f;
                 tex.SetPixel(x, z, this.lightAmbient * 0.1f * new UnityEngine.Color(1.0f, 1.0f, 1.0f, 0.0f) + this.lightColor * new UnityEngine.Color(lx, lx, lx, 0.0f) + new UnityEngine.Color(ly, ly, ly, ly));
             }
         }
@@ -100,10 +100,10 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
                 float height = tex.height;
                 var rx = UnityEngine.Mathf.Sin(3.926991f * x / width);
                 var ry = z / height;
-                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * 3.1415927f / 2.0f), 1.0f) * 0.7f;
+                var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f), 1.0f) * 0.7f;
                 // A power of 128 with full scale leaves a bright band only along the last few
                 // rows.
-                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * 3.1415927f / 2.0f), 128.0f) * 1.0f;
+                var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 128.0f) * 1.0f;
                 tex.SetPixel(x, z, this.lightAmbient * 0.1f * new UnityEngine.Color(1.0f, 1.0f, 1.0f, 0.0f) + this.lightColor * new UnityEngine.Color(lx, lx, lx, 0.0f) + new UnityEngine.Color(ly, ly, ly, ly));
             }
         }
@@ -114,7 +114,7 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     /// write. FillLight6 is never saved.
     /// </summary>
     public virtual void Save () {
-        var tex = (new UnityEngine.Texture2D(256, 256, UnityEngine.TextureFormat.ARGB32, false)) as UnityEngine.Texture2D;
+        var tex = new UnityEngine.Texture2D(256, 256, UnityEngine.TextureFormat.ARGB32, false);
         this.FillLight1(tex);
         FontRenderer.WriteTextureToFile(tex, "/../LightTex1.png");
         this.FillLight2(tex);
@@ -130,7 +130,7 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     
     public virtual void Start () {
         // This texture must exist before Update runs, since every fill in Update writes into it.
-        this.texture = (new UnityEngine.Texture2D(256, 256, UnityEngine.TextureFormat.ARGB32, false)) as UnityEngine.Texture2D;
+        this.texture = new UnityEngine.Texture2D(256, 256, UnityEngine.TextureFormat.ARGB32, false);
         this.material.SetTexture("_Reflection", this.texture);
     }
     
@@ -146,24 +146,24 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
             // the texture is left as it was and only Apply runs.
             var key = this.lightType % 6;
             if (key == 0) {
-                this.FillLight1(this.texture as UnityEngine.Texture2D);
+                this.FillLight1(this.texture);
             }
             else if (key == 1) {
-                this.FillLight2(this.texture as UnityEngine.Texture2D);
+                this.FillLight2(this.texture);
             }
             else if (key == 2) {
-                this.FillLight3(this.texture as UnityEngine.Texture2D);
+                this.FillLight3(this.texture);
             }
             else if (key == 3) {
-                this.FillLight4(this.texture as UnityEngine.Texture2D);
+                this.FillLight4(this.texture);
             }
             else if (key == 4) {
-                this.FillLight5(this.texture as UnityEngine.Texture2D);
+                this.FillLight5(this.texture);
             }
             else if (key == 5) {
-                this.FillLight6(this.texture as UnityEngine.Texture2D);
+                this.FillLight6(this.texture);
             }
-            (this.texture as UnityEngine.Texture2D).Apply();
+            this.texture.Apply();
         }
     }
     

@@ -14,7 +14,7 @@ public class FlyingCup : MonoBehaviour
 	private bool collideWithCamera = true;
 	private float kCameraGlassZ = 0.5f;
 	
-	private Camera GetGamera()
+	private Camera GetCamera()
 	{
 		return cameraTransform.parent.gameObject.camera;
 	}
@@ -32,7 +32,7 @@ public class FlyingCup : MonoBehaviour
 			// the camera. The box is ±0.24 high and ±0.24 times the aspect wide.
 			float kXY = 0.3f;
 			float y = kXY*0.8f;
-			float xMax = y*GetGamera().aspect;
+			float xMax = y*GetCamera().aspect;
 			cameraPos = new Vector3(Rand.RandFloat(-xMax, xMax), Rand.RandFloat(-y, y), kCameraGlassZ);
 			cameraPos = cameraTransform.position + cameraTransform.TransformDirection(cameraPos);
 		}
@@ -51,8 +51,7 @@ public class FlyingCup : MonoBehaviour
 		
 		// This solves dy = vy*t + g*t²/2 for vy. For example, dy=1, t=2 and g=-3.27 gives vy = 0.5
 		// + 3.27 = 3.77.
-		float b = direction.y/timeToGround - kGravity*timeToGround/2;
-		velocity.y = b;
+		velocity.y = direction.y/timeToGround - kGravity*timeToGround/2;
 		
 	}
 	
@@ -94,16 +93,16 @@ public class FlyingCup : MonoBehaviour
 					Debug.LogError("Unexpected angle");
 				velocity -= camPlaneNormal*camPlaneDistance*2;
 				
-				Camera camera = GetGamera();
-				Vector3 limbViewPosition = camera.WorldToViewportPoint(transform.localPosition);
+				Camera camera = GetCamera();
+				Vector3 cupViewPosition = camera.WorldToViewportPoint(transform.localPosition);
 				
 				float kBorder = 0.2f;
 				// A crack is spawned only if the hit lands within 0.2 viewport units of the
 				// screen, even slightly outside it.
-				if(limbViewPosition.x > -kBorder && limbViewPosition.x < 1+kBorder &&
-				    limbViewPosition.y > -kBorder &&limbViewPosition.y<1+kBorder)
+				if(cupViewPosition.x > -kBorder && cupViewPosition.x < 1+kBorder &&
+				    cupViewPosition.y > -kBorder &&cupViewPosition.y<1+kBorder)
 				{
-					guiController.SpawnBrokenGlass(limbViewPosition, camera.aspect);
+					guiController.SpawnBrokenGlass(cupViewPosition, camera.aspect);
 				}
 				
 				// Each cup can hit the glass only once, and after that it falls freely.

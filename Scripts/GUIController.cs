@@ -59,7 +59,7 @@ public class GUIController : MonoBehaviour
 	
 	private static void CompensateAspectPosition(Transform transform, Transform instruction)
 	{
-		float correctAspect = ((float)Screen.height)/((float)Screen.width); 
+		float correctAspect = ((float)Screen.height)/Screen.width; 
 		if(Game.SimulatePortrait())
 			correctAspect = (1.0f/correctAspect);
 		
@@ -171,9 +171,9 @@ public class GUIController : MonoBehaviour
 		
 		if(Game.SimulatePortrait())
 		{
-			float scale = (float)Screen.width / (float)Screen.height;
+			float scale = (float)Screen.width / Screen.height;
 			// This value is only logged.
-			float margin = ((((float)Screen.width)/480.0f*320.0f - ((float)Screen.height))/2) / (float)Screen.width;
+			float margin = ((Screen.width/480.0f*320.0f - Screen.height)/2) / Screen.width;
 			
 			Debug.Log(margin);
 			

@@ -60,7 +60,7 @@ public class GameInput
 	}
 	
 	
-	void GetShaking (float deltaTime, float shakingTreshold, out int shakingCount, out int totalCount)
+	void GetShaking (float deltaTime, float shakingThreshold, out int shakingCount, out int totalCount)
 	{
 		float timeBound = Time.time - deltaTime;
 		
@@ -78,7 +78,7 @@ public class GameInput
 			}
 			++totalCount;
 			float d = (currentAcceleration - accelerations[k]).magnitude;
-			if (d > shakingTreshold)
+			if (d > shakingThreshold)
 			{
 				++shakingCount;
 			}
@@ -95,7 +95,7 @@ public class GameInput
 		int shakingCount, totalCount;
 		GetShaking(deltaTime,  1.2f, out shakingCount, out totalCount);
 		// With no samples in the window this is 0/0, which is NaN, so the comparison is false.
-		return ((float) shakingCount / (float) totalCount) > 0.7f;
+		return ((float) shakingCount / totalCount) > 0.7f;
 	}	
 	
 	public bool IsUnstableAcceleration()

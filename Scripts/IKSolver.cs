@@ -10,40 +10,36 @@ public class IKSolver {
     // The position of bone1 cannot be changed, otherwise the target cannot be reached.
     // bone2target determines where bone2 _should_ be.
     public static void Solve(Transform bone1, Transform bone2, Transform bone3, Vector3 target, Vector3 bone2target) {
-        Transform bone1Transform = bone1;
-        Transform bone2Transform = bone2;
-        Transform bone3Transform = bone3;
-
         // Triangle vertices: bone1=HipT, bone3=AnkleT, bone2=KneeT
 
         // all calculations are done in global space
-        Vector3 vNormal = Vector3.Cross(bone3Transform.position - bone1Transform.position, 
-            Vector3.Cross(bone3Transform.position - bone1Transform.position, 
-                bone3Transform.position - bone2target));
+        Vector3 vNormal = Vector3.Cross(bone3.position - bone1.position, 
+            Vector3.Cross(bone3.position - bone1.position, 
+                bone3.position - bone2target));
         
         // vNormal is the part of the bone2target offset that is perpendicular to the hip-ankle
         // line, and it picks the bend side. When that part is near zero, a direction perpendicular
         // to both the axis and Vector3.left is used instead.
         if (vNormal.magnitude < 0.0001f) {
-            vNormal = Vector3.Cross(bone3Transform.position - bone1Transform.position, Vector3.left);
+            vNormal = Vector3.Cross(bone3.position - bone1.position, Vector3.left);
         }
         vNormal.Normalize();
 
         // find bone lengths
-        Vector3 v = bone2Transform.position - bone1Transform.position;
+        Vector3 v = bone2.position - bone1.position;
         // Lengths come from the current pose, so they stay whatever the transforms hold right now.
         float thighLength = v.magnitude;
-        float shinLength = (bone3Transform.position - bone2Transform.position).magnitude;
+        float shinLength = (bone3.position - bone2.position).magnitude;
 
         // find hip and ankle positions
-        Vector3 pHip = bone1Transform.position;
+        Vector3 pHip = bone1.position;
         Vector3 pAnkle = target;
 
         // find intersection point
         Vector3 pKnee = findKnee(pHip, pAnkle, thighLength, shinLength, vNormal);
 
         // find rotor rotation
-        var hipRot = Quaternion.FromToRotation(bone2Transform.position - bone1Transform.position, pKnee - pHip) * bone1Transform.rotation;
+        var hipRot = Quaternion.FromToRotation(bone2.position - bone1.position, pKnee - pHip) * bone1.rotation;
 
         // A NaN rotation means the input was degenerate. Returning here leaves every transform
         // untouched.
@@ -53,14 +49,14 @@ public class IKSolver {
         }
 
         // set hip rotation
-        bone1Transform.rotation = hipRot;
+        bone1.rotation = hipRot;
 
         // find knee rotation
-        bone2Transform.rotation = Quaternion.FromToRotation(bone3Transform.position - bone2Transform.position, target - pKnee) * bone2Transform.rotation;
+        bone2.rotation = Quaternion.FromToRotation(bone3.position - bone2.position, target - pKnee) * bone2.rotation;
 
         // move stuff
-        bone2Transform.position = pKnee;
-        bone3Transform.position = target;
+        bone2.position = pKnee;
+        bone3.position = target;
     }
 
     private static string ToStr(Vector3 v) {

@@ -25,7 +25,7 @@ public class RagdollController : MonoBehaviour
 	/// </summary>
 	void SetSimulationType( Transform t )
 	{
-		Rigidbody rigidbody = (Rigidbody)((GameObject)(t.gameObject)).GetComponent( typeof( Rigidbody ) );
+		Rigidbody rigidbody = (Rigidbody)t.gameObject.GetComponent( typeof( Rigidbody ) );
 		if ( rigidbody != null ) {
 			rigidbody.collisionDetectionMode = CollisionDetectionMode.Continuous;
 		}    
@@ -76,8 +76,8 @@ public class RagdollController : MonoBehaviour
 		// Even more than that, default swing2Limit doesn't let the character raise its arms, which
 		// is worse. To fix both the arms' and the head swinging, go to the RightUpperArm and increase
 		// its swing1Limit too.
-		CharacterJoint rightUpperArm = (CharacterJoint)((GameObject)rightLowerArm.transform.parent.gameObject).GetComponent( typeof( CharacterJoint ) );
-		CharacterJoint leftUpperArm = (CharacterJoint)((GameObject)leftLowerArm.transform.parent.gameObject).GetComponent( typeof( CharacterJoint ) );
+		CharacterJoint rightUpperArm = (CharacterJoint)rightLowerArm.transform.parent.gameObject.GetComponent( typeof( CharacterJoint ) );
+		CharacterJoint leftUpperArm = (CharacterJoint)leftLowerArm.transform.parent.gameObject.GetComponent( typeof( CharacterJoint ) );
 		SoftJointLimit newLimit = rightUpperArm.swing1Limit;
 		newLimit.limit = 180;
 		// Upper arm swings widened to 180 degrees so the arms can be raised.

@@ -5,15 +5,15 @@ public class ScreenUtils {
     /// These factors are relative to a 480x320 layout. On 960x640 both factors are 2.
     /// </summary>
     public static float GetScreenHFactor() {
-        return (((float) Screen.width) / 480f);
+        return (Screen.width / 480f);
     }
     
     public static float GetScreenVFactor() {
-        return (((float) Screen.height) / 320f);
+        return (Screen.height / 320f);
     }
     
     public static float GetScreenAspectRatio() {
-        return (((float) Screen.width) / ((float) Screen.height));
+        return (((float) Screen.width) / Screen.height);
     }
     
     public static float GetAspectFactorFromIPhone() {

@@ -146,7 +146,7 @@ public class Screenshot
 
 	public static Text2D DisplayText(Text2D textPrefab, GameObject textParent)
 	{
-		return (DisplayText(textPrefab, textParent, true));
+		return DisplayText(textPrefab, textParent, true);
 	}
 
 	private static Transform CopyAchievementGO(Transform go, string newName, Vector3 offset)
