@@ -562,8 +562,8 @@ public class AnimationController : MonoBehaviour
 			return;
 		
 		Matrix4x4 fromRagdollToWorld;
-		Quaternion quatFormRagdollToWorld;
-		GetRagdollToWorldMatrix(out fromRagdollToWorld, out quatFormRagdollToWorld);
+		Quaternion quatFromRagdollToWorld;
+		GetRagdollToWorldMatrix(out fromRagdollToWorld, out quatFromRagdollToWorld);
 
 		foreach (BoneBind pair in bones)
 		{
@@ -583,7 +583,7 @@ public class AnimationController : MonoBehaviour
 				{
 					// This is a hand/leg joint. The ragdoll joint might be not aligned properly so we correct it with transforms
 					targetPos = fromRagdollToWorld.MultiplyPoint(targetPos);
-					targetRot = quatFormRagdollToWorld * targetRot;
+					targetRot = quatFromRagdollToWorld * targetRot;
 				}
 
 				pair.character.localPosition = Vector3.Lerp(pair.character.localPosition, targetPos, ragdollFactor);
@@ -599,10 +599,10 @@ public class AnimationController : MonoBehaviour
 	{
 
 		// Update animTime in limbs:
-		Vector3 hipToSholder = handsIkTransform.localPosition * limbsIkFactor;
+		Vector3 hipToShoulder = handsIkTransform.localPosition * limbsIkFactor;
 		float[] animTime = {
-			Mathf.Abs(hipToSholder.x),
-			Mathf.Abs(hipToSholder.z),
+			Mathf.Abs(hipToShoulder.x),
+			Mathf.Abs(hipToShoulder.z),
 			0,
 			0
 		};

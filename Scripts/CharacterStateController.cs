@@ -76,9 +76,9 @@ public class CharacterStateController : MonoBehaviour
 
     if(gameState == eGameState.RunJump) {
       float time;
-      float timeMax;
-      float timeMin;
-      animationController.GetRunJumpTime(out time, out timeMax, out timeMin);
+      float deltaTime;
+      float offGroundTime;
+      animationController.GetRunJumpTime(out time, out deltaTime, out offGroundTime);
 
       float ragdollStartTime = 0.6f;
       if(time > ragdollStartTime && !ragdollEnabled) {
@@ -90,14 +90,14 @@ public class CharacterStateController : MonoBehaviour
       }
 
       bool lastFrame = (time >= kRunJumpMaxTime);
-      float correctionSpeed = lastFrame ? 1.0f : Mathf.Min(1.0f, timeMax / (kRunJumpMaxTime - time));
+      float correctionSpeed = lastFrame ? 1.0f : Mathf.Min(1.0f, deltaTime / (kRunJumpMaxTime - time));
 
       Vector3 targetPosition;
       Quaternion targetRotation;
       animationController.GetRunJumpTarget(out targetPosition, out targetRotation);
       Vector3 deltaPos = targetPosition - charcter.transform.position;
 
-      bool onGround = (time < timeMin);
+      bool onGround = (time < offGroundTime);
       if(onGround) {
         Vector3 oldDir = animationController.transform.forward;
         oldDir.y = 0.0f;
@@ -105,7 +105,7 @@ public class CharacterStateController : MonoBehaviour
         if(l > 0.00001f) {
           oldDir = oldDir / l * deltaPos.magnitude;
         }
-        float blendFactor = time / timeMin;
+        float blendFactor = time / offGroundTime;
 
         charcter.transform.position += oldDir * correctionSpeed * blendFactor;
       } else {
@@ -119,7 +119,7 @@ public class CharacterStateController : MonoBehaviour
         if(dir.magnitude > 0.00001f) {
           dir.Normalize();
           targetRotation = Quaternion.LookRotation(dir, Vector3.up);
-          correctionSpeed = Mathf.Min(1.0f, timeMax / (timeMin - time));
+          correctionSpeed = Mathf.Min(1.0f, deltaTime / (offGroundTime - time));
         }
       }
 
@@ -152,23 +152,23 @@ public class CharacterStateController : MonoBehaviour
       }
     } else if(gameState == eGameState.JumpBack) {
       float time;
-      float timeMax;
-      float timeMin0;
-      float timeMin1;
-      float time2;
-      animationController.GetJumpBackTime(out time, out timeMax, out timeMin0, out timeMin1);
+      float deltaTime;
+      float jumpOffTime;
+      float onGroundTime;
+      float correctionSpeed;
+      animationController.GetJumpBackTime(out time, out deltaTime, out jumpOffTime, out onGroundTime);
 
-      if(time > timeMin0) {
+      if(time > jumpOffTime) {
         Transform transform = charcter.transform;
         if(transform.parent != null) {
           transform.parent = null;
         }
 
-        if(time > timeMin1) {
+        if(time > onGroundTime) {
           transform.localEulerAngles = new Vector3(0.0f, transform.localEulerAngles.y, 0.0f);
           transform.position = Vector3.zero;
         } else {
-          time2 = Mathf.Min(1.0f, timeMax / (timeMin1 - time));
+          correctionSpeed = Mathf.Min(1.0f, deltaTime / (onGroundTime - time));
 
           Quaternion localRotation = transform.rotation;
           Quaternion targetLocalRotation = Quaternion.Euler(0.0f, transform.localEulerAngles.y, 0.0f);
@@ -177,8 +177,8 @@ public class CharacterStateController : MonoBehaviour
 
           Vector3 localPosition = Vector3.zero;
 
-          transform.localRotation = Quaternion.Slerp(localRotation, targetLocalRotation, time2);
-          transform.localPosition = Vector3.Lerp(transform.localPosition, localPosition, time2);
+          transform.localRotation = Quaternion.Slerp(localRotation, targetLocalRotation, correctionSpeed);
+          transform.localPosition = Vector3.Lerp(transform.localPosition, localPosition, correctionSpeed);
         }
       }
     }

@@ -84,7 +84,7 @@ public class FinalScore
 		
 		ArrayList allAchievements = score.GetAchievements();
 		
-		int achivementDisplayCount = 0;
+		int achievementDisplayCount = 0;
 		
 		ArrayList undiscoveredAchievements = new ArrayList();
 		// This lists achievements that are still new and that this game's score did not earn. They
@@ -110,9 +110,9 @@ public class FinalScore
 		// At most six hint rows are added. Row 0 is always an empty string, and each later row is
 		// drawn at random without repeats. For example, 9 candidates give 6 rows, and the 4
 		// candidates left over add "...and more...".
-		achivementDisplayCount = Mathf.Min(6, undiscoveredAchievements.Count);
+		achievementDisplayCount = Mathf.Min(6, undiscoveredAchievements.Count);
 		
-		for(int i=0; i<achivementDisplayCount; i++)
+		for(int i=0; i<achievementDisplayCount; i++)
 		{
 			string info = "";
 			if(i!=0)
@@ -126,7 +126,7 @@ public class FinalScore
 		
 		if(undiscoveredAchievements.Count>0)
 		{
-			achivementDisplayCount++;
+			achievementDisplayCount++;
 			allAchievements.Add(new Score.ScoreInfo("...and more...", false));
 		}
 		
@@ -134,7 +134,7 @@ public class FinalScore
 			
 			ArrayList scrollables0 = new ArrayList();
 			
-			Screenshot.UpdateAchievements(textPrefab, allAchievements, achivementDisplayCount, 
+			Screenshot.UpdateAchievements(textPrefab, allAchievements, achievementDisplayCount, 
 				7, foreground, textMaterial, ref scrollables0);
 			
 			scrollables = new ArrayList();
@@ -289,9 +289,9 @@ public class FinalScore
 			
 			// The scroll speed is proportional to the remaining gap, which gives an ease-out. The
 			// small floor keeps the speed above zero once the gap closes.
-			float animationBlendBlend = 
+			float deltaOffset = 
 				Mathf.Abs(achievementsOffsetBlend.value - achievementsOffsetBlend.target);
-			achievementsOffsetBlend.speed = Mathf.Max(0.000001f, animationBlendBlend*4.5f);
+			achievementsOffsetBlend.speed = Mathf.Max(0.000001f, deltaOffset*4.5f);
 			achievementsOffsetBlend.Update(deltaTime);
 			
 			float pos  = achievementsOffsetBlend.value;

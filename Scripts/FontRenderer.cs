@@ -69,7 +69,7 @@ public class FontRenderer : MonoBehaviour
 		return (c.r == 0) && (c.g == 0) && (c.b == 0) && (c.a == 1);
 	}
 
-	private static String ToStirng (Color c)
+	private static String ToString (Color c)
 	{
 		return "(" + c.r + " " + c.g + " " + c.b + " " + c.a + ")";
 	}

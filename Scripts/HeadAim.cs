@@ -9,18 +9,18 @@ public class HeadAim
 	Transform cameraTransform;
 	Transform ragdollControllerTransform;
 	Vector3 smoothLookDirection = Vector3.zero;
-	Vector3 lastPosition = Vector3.zero;
+	Vector3 lastForward = Vector3.zero;
 	
 	public HeadAim(HeadLookController c, Transform camera, Transform ragdollController)
 	{
 		headLookController = c;
 		cameraTransform = camera;
 		ragdollControllerTransform = ragdollController;
-		lastPosition = ragdollController.forward;
+		lastForward = ragdollController.forward;
 	}
 	
 	public void LateUpdate (float characterAnimationLookFactor, float animationCurveLookFactor,
-	                        float lookAtMarketFactor, float ragdollFactor) 
+	                        float lookAtMarkerFactor, float ragdollFactor) 
     {
 		
 		float generalLookFactor = characterAnimationLookFactor;
@@ -36,8 +36,8 @@ public class HeadAim
 
 		if (animationCurveLookFactor > 0f) {
 			// The per-frame change of the forward vector gives the turning direction.
-			Vector3 currentPosition = ragdollControllerTransform.forward;
-			Vector3 currentDirection = currentPosition - lastPosition;
+			Vector3 currentForward = ragdollControllerTransform.forward;
+			Vector3 currentDirection = currentForward - lastForward;
 			// Limits the change to length 1 before scaling.
 			if (currentDirection.sqrMagnitude > 1.0f) {
 				currentDirection.Normalize();
@@ -64,11 +64,11 @@ public class HeadAim
 			   	target += localSmoothLookDirection * invFactor;
 			}
 		}
-		lastPosition = ragdollControllerTransform.forward;
+		lastForward = ragdollControllerTransform.forward;
 		
-		// A lookAtMarketFactor of 1 puts the target at the world origin; 0.5 halves the camera
+		// A lookAtMarkerFactor of 1 puts the target at the world origin; 0.5 halves the camera
 		// position.
-		headLookController.target = target * (1.0f - lookAtMarketFactor);
+		headLookController.target = target * (1.0f - lookAtMarkerFactor);
 		headLookController.ExternalLateUpdate();
 
 	}

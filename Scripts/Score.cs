@@ -82,14 +82,14 @@ public class Score {
 			}
 
 			{
-				float tmp = 0;
+				float total = 0;
 				foreach (ScoreInfo value in values) {
 					// Only positive entries are scaled by the product of all factors; penalties
 					// count at face value. Example: entries 20 and -10 with factors 1.5 and 2.0
 					// give 20*3.0 - 10 = 50.
-					tmp += value.value * (value.value > 0 ? factor : 1.0f);
+					total += value.value * (value.value > 0 ? factor : 1.0f);
 				}
-				totalValue = (int)tmp;
+				totalValue = (int)total;
 			}
 		}
 	}
@@ -277,13 +277,13 @@ public class Score {
 		return t;
 	}
 
-	static float ExpSymetry(float from, float to, float t, float maxT) {
+	static float ExpSymmetry(float from, float to, float t, float maxT) {
 		// With no width given, the falloff reaches the nearer end of 0..1.
 		float tLength = Mathf.Min(maxT, 1.0f - maxT);
-		return ExpSymetry(from, to, t, maxT, tLength);
+		return ExpSymmetry(from, to, t, maxT, tLength);
 	}
 	
-	static float ExpSymetry(float from, float to, float t, float maxT, float tLength) {
+	static float ExpSymmetry(float from, float to, float t, float maxT, float tLength) {
 		// Distance from the peak at maxT, measured in units of tLength. The peak gives the full to
 		// value; at one tLength away or more the result clamps to from.
 		float f = Mathf.Abs((t - maxT) / tLength);
@@ -349,17 +349,17 @@ public class Score {
 		if (centerOffset < 0.1f) {
 			// Centring factor runs from 2.0 at the exact centre down to 1.2 at 0.1 viewport units
 			// off.
-			values.Add(ScoreFactor(Achievements.kCentered, ExpSymetry(1.2f, 2.0f, centerOffset, 0, 0.1f)));
+			values.Add(ScoreFactor(Achievements.kCentered, ExpSymmetry(1.2f, 2.0f, centerOffset, 0, 0.1f)));
 		}
 		
 		// frame fit
-		float minFraimingBorder = 0.15f;
-		float fraimingBorderFactor = Mathf.Min(BorderFactor(bounds.min.x, bounds.max.x, minFraimingBorder),
-				                               BorderFactor(bounds.min.y, bounds.max.y, minFraimingBorder));
-		if (fraimingBorderFactor < 1.0f) {
+		float minFramingBorder = 0.15f;
+		float framingBorderFactor = Mathf.Min(BorderFactor(bounds.min.x, bounds.max.x, minFramingBorder),
+				                               BorderFactor(bounds.min.y, bounds.max.y, minFramingBorder));
+		if (framingBorderFactor < 1.0f) {
 			// The tighter the fit, the larger the factor, from 1.5 up to 2.5 when the part touches
 			// the edge.
-			values.Add(ScoreFactor(Achievements.kFramefit, ExpDirect(1.5f, 2.5f, 1.0f - fraimingBorderFactor)));
+			values.Add(ScoreFactor(Achievements.kFramefit, ExpDirect(1.5f, 2.5f, 1.0f - framingBorderFactor)));
 		}
 		
 		return true;
@@ -384,11 +384,11 @@ public class Score {
 		} else {
 			if (markerVisibility < 0.9f) {
 				// The score peaks at half visibility and falls to 5 at 0.1 or 0.9.
-				values.Add(new ScoreInfo(Achievements.kFading, ExpSymetry(5, 100, markerVisibility, 0.5f, 0.4f)));
+				values.Add(new ScoreInfo(Achievements.kFading, ExpSymmetry(5, 100, markerVisibility, 0.5f, 0.4f)));
 			} else {
 				float morphFactor = characterBlend.GetMorphFactor();
 				if (morphFactor > 0.1f && morphFactor < 0.9f) {
-					values.Add(new ScoreInfo(Achievements.kMorphing, ExpSymetry(5, 100, morphFactor, 0.5f, 0.4f)));
+					values.Add(new ScoreInfo(Achievements.kMorphing, ExpSymmetry(5, 100, morphFactor, 0.5f, 0.4f)));
 				}
 			}
 

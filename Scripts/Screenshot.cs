@@ -163,7 +163,7 @@ public class Screenshot
 	
 	public static int UpdateAchievements(
 		Text2D textPrefab, ArrayList achievements, int lockedAchievementCount, int textCount,
-		Transform foreground, Material badMaterial, ref ArrayList scrolableObjects)
+		Transform foreground, Material badMaterial, ref ArrayList scrollableObjects)
 	{
 		Material greenMaterial = (Material)UnityEngine.Object.Instantiate(badMaterial);
 		// The copy starts from the passed material's offset. From DisplayScoreInfo this undoes its
@@ -171,10 +171,10 @@ public class Screenshot
 		greenMaterial.mainTextureOffset = new Vector2(-0.15625f, 0);
 		
 		int newCount = 0;
-		Material t = (Material)UnityEngine.Object.Instantiate(textPrefab.material);
-		t.color = new Color(104f / 256, 134f / 256, 35f / 256);
-		Material tOld = (Material)UnityEngine.Object.Instantiate(textPrefab.material);
-		tOld.color = new Color(1, 1, 1, 0.2f);
+		Material textMaterial = (Material)UnityEngine.Object.Instantiate(textPrefab.material);
+		textMaterial.color = new Color(104f / 256, 134f / 256, 35f / 256);
+		Material lockedTextMaterial = (Material)UnityEngine.Object.Instantiate(textPrefab.material);
+		lockedTextMaterial.color = new Color(1, 1, 1, 0.2f);
 
 		// Children are named this prefix plus the index, e.g. "ScoreInfoText00" and
 		// "ScoreInfoText03".
@@ -184,7 +184,7 @@ public class Screenshot
 		
 		// Rows are cloned only when a list is given. DisplayScoreInfo passes null, so only the
 		// first textCount achievements are shown.
-		if (scrolableObjects != null && textCount < achievements.Count)
+		if (scrollableObjects != null && textCount < achievements.Count)
 		{
 			Transform scoreInfoText = foreground.Find(ScoreInfoTextName + 0);
 			Transform goodBad = foreground.Find(GoodBadName + 0);
@@ -218,10 +218,10 @@ public class Screenshot
 				UnityEngine.Object.Destroy(scoreInfoText.gameObject);
 				UnityEngine.Object.Destroy(goodBad.gameObject);
 			}
-			else if (scrolableObjects != null)
+			else if (scrollableObjects != null)
 			{
-				scrolableObjects.Add(scoreInfoText);
-				scrolableObjects.Add(goodBad);
+				scrollableObjects.Add(scoreInfoText);
+				scrollableObjects.Add(goodBad);
 			}
 			
 			if (i >= achievements.Count)
@@ -234,14 +234,14 @@ public class Screenshot
 			Score.ScoreInfo info = (Score.ScoreInfo)achievements[i];
 			// The last lockedAchievementCount rows get the faded text and the other marker
 			// material.
-			bool isNew = i >= textCount - lockedAchievementCount;
+			bool isLocked = i >= textCount - lockedAchievementCount;
 			float charSpacing = 0.4f;
 			
 			Text2D text = CreateText2D(textPrefab, scoreInfoText.transform, 0.4f, 0.005f);
-			text.renderer.material = isNew ? tOld : t;
+			text.renderer.material = isLocked ? lockedTextMaterial : textMaterial;
 			text.text = info.info;
 			
-			if (isNew)
+			if (isLocked)
 				goodBad.renderer.material = greenMaterial;
 			else if (!info.IsPositive())
 				goodBad.renderer.material = badMaterial;
@@ -277,8 +277,8 @@ public class Screenshot
 		Transform foreground = scoreTransform.Find("Foreground");
 		Material greenMaterial = (Material)UnityEngine.Object.Instantiate(foreground.renderer.material);
 		greenMaterial.mainTextureOffset = new Vector2(0.15625f, 0);
-		ArrayList scrolableObjects = null;
-		int newCount = UpdateAchievements(textPrefab, shotInfo.values, 0, textCount, foreground, greenMaterial, ref scrolableObjects);
+		ArrayList scrollableObjects = null;
+		int newCount = UpdateAchievements(textPrefab, shotInfo.values, 0, textCount, foreground, greenMaterial, ref scrollableObjects);
 		
 		// Adjust the stats depending of the total value.
 		Transform[] stars = new Transform[] {
