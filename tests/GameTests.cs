@@ -17,7 +17,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J6_Tracking_FoundAndLostShowAndHideTheMarkerAndFadeTheCharacter()
+	public void Tracking_FoundAndLostShowAndHideTheMarkerAndFadeTheCharacter()
 	{
 		Play.Start(tracked: false);
 		Renderer markerPlane = Play.Find("MarkerPlane").GetComponent<Renderer>();
@@ -45,7 +45,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J7_Hud_TimerCountsMinutesAndSecondsCappedAt99AndTheRecDotBlinks()
+	public void Hud_TimerCountsMinutesAndSecondsCappedAt99AndTheRecDotBlinks()
 	{
 		Play.Start();
 		Play.Seconds(2);
@@ -63,7 +63,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J8_Behaviour_ACloseCameraRaisesRageAndTheCharacterActsOnIt()
+	public void Behaviour_ACloseCameraRaisesRageAndTheCharacterActsOnIt()
 	{
 		Play.Start();
 		ArCamera.position = new Vector3(0, 2, -2.5f);
@@ -92,7 +92,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J9_States_ThrowRunJumpHangJumpUpSitHitJumpBackPunchAndFall()
+	public void States_ThrowRunJumpHangJumpUpSitHitJumpBackPunchAndFall()
 	{
 		Play.Start();
 		Input.acceleration = new Vector3(0, 0, -1);
@@ -150,7 +150,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J10_DeviceMotion_StableUnstableShakingAndTheirEffectsWhileHanging()
+	public void DeviceMotion_StableUnstableShakingAndTheirEffectsWhileHanging()
 	{
 		Play.Start();
 		Input.acceleration = new Vector3(0, 0, -1);
@@ -184,7 +184,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J16_BackKey_QuitsDuringPlayUnlessAScoreScreenIsUp()
+	public void BackKey_QuitsDuringPlayUnlessAScoreScreenIsUp()
 	{
 		Play.Start();
 		Play.Tap(0, 0);
@@ -197,7 +197,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J18_MorphAndBlink_BetweenTheTwoLooks()
+	public void MorphAndBlink_BetweenTheTwoLooks()
 	{
 		Play.Start();
 		Blend.SetCharacter(false);
@@ -219,7 +219,7 @@ public class GameTests
 	}
 
 	[Fact]
-	public void J20_EditorKeys_StandInForTrackingStatesAndTheAccelerometer()
+	public void EditorKeys_StandInForTrackingStatesAndTheAccelerometer()
 	{
 		Play.Load();
 		Application.isEditor = true;

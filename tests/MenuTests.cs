@@ -8,7 +8,7 @@ public class MenuTests
 	static Menu CurrentMenu => Play.Get<Menu>(Play.Gui, "menu");
 
 	[Fact]
-	public void J1_StartUp_LogoThenMenuAfterSixSecondsOrATap()
+	public void StartUp_LogoThenMenuAfterSixSecondsOrATap()
 	{
 		Play.Load(logo: true);
 		Play.Seconds(5.9f);
@@ -27,7 +27,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void J2_Licence_NotGenuineQuitsWhenTheMenuOpens()
+	public void Licence_NotGenuineQuitsWhenTheMenuOpens()
 	{
 		Play.Load(genuine: false);
 		Play.Frames(1);
@@ -39,7 +39,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void J3_MenuPages_OpenAndGoBack()
+	public void MenuPages_OpenAndGoBack()
 	{
 		Play.Load();
 		Play.Seconds(1.5f);
@@ -77,7 +77,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void J5_StartButton_PlaysFinishTurnsTheArCameraOnAndLetsTimeRun()
+	public void StartButton_PlaysFinishTurnsTheArCameraOnAndLetsTimeRun()
 	{
 		Play.Load();
 		Play.Seconds(1.1f);
@@ -105,7 +105,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void J4_TipsPictures_ScrollWithADragAndSnapToWholePicturesWithinTheEnds()
+	public void TipsPictures_ScrollWithADragAndSnapToWholePicturesWithinTheEnds()
 	{
 		Play.Load();
 		Play.Seconds(1.1f);

@@ -5,7 +5,7 @@ using Xunit;
 public class PartsTests
 {
 	[Fact]
-	public void J17_HeadLookLimbIkAndRagdoll_FollowTheCamera()
+	public void HeadLookLimbIkAndRagdoll_FollowTheCamera()
 	{
 		Play.Start();
 		Transform neck = Play.Find<HeadLookController>().segments[0].lastTransform;
@@ -90,7 +90,7 @@ public class PartsTests
 	}
 
 	[Fact]
-	public void J19_Text2D_BuildsTextMeshesFromTheFontConfig()
+	public void Text2D_BuildsTextMeshesFromTheFontConfig()
 	{
 		Play.Load();
 		Text2D text = (Text2D)Object.Instantiate(Play.Gui.screenshot.textPrefab);

@@ -23,7 +23,7 @@ public class ScoreTests
 		typeof(GUIController).GetField("cameraHealth", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(Play.Gui, health);
 
 	[Fact]
-	public void J11_Photo_PressShowsCornersReleaseScoresAndShowsTheScoreScreen()
+	public void Photo_PressShowsCornersReleaseScoresAndShowsTheScoreScreen()
 	{
 		Play.Start();
 		Play.Press(Play.Screen(0, 0));
@@ -170,7 +170,7 @@ public class ScoreTests
 	}
 
 	[Fact]
-	public void J12_FlyingCup_CracksTheGlassAndAtZeroHealthBreaksTheCamera()
+	public void FlyingCup_CracksTheGlassAndAtZeroHealthBreaksTheCamera()
 	{
 		Play.Start();
 		Play.Find<MaterialBlendController>().SetCharacter(false);
@@ -211,7 +211,7 @@ public class ScoreTests
 	}
 
 	[Fact]
-	public void J13_Noise_BurstsComeOftenerAsHealthFallsAndTheFinalNoiseEndsTheGame()
+	public void Noise_BurstsComeOftenerAsHealthFallsAndTheFinalNoiseEndsTheGame()
 	{
 		Play.Start();
 		Noise noise = Play.Get<Noise>(Play.Gui, "noise");
@@ -243,7 +243,7 @@ public class ScoreTests
 	}
 
 	[Fact]
-	public void J14_BadScorePopupAndShakeHint_ShowThenGo()
+	public void BadScorePopupAndShakeHint_ShowThenGo()
 	{
 		Play.Start();
 		Play.Gui.ScoreCameraBodyScratches();
@@ -269,7 +269,7 @@ public class ScoreTests
 	}
 
 	[Fact]
-	public void J15_FinalScore_PicturesAchievementsScrollAndBackToTheMenu()
+	public void FinalScore_PicturesAchievementsScrollAndBackToTheMenu()
 	{
 		Play.Start();
 		for (int i = 0; i < 2; i++) {

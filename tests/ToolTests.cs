@@ -36,7 +36,7 @@ public class ToolTests
 	static object Property(Material material, string name) => Play.Get<Dictionary<string, object>>(material, "properties")[name];
 
 	[Fact]
-	public void J21_CameraController_MouseInTheEditorAccelerometerOnAndroid()
+	public void CameraController_MouseInTheEditorAccelerometerOnAndroid()
 	{
 		Engine.Reset();
 		TrackableEventHandler.hasTrackingObject = false;
@@ -75,7 +75,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J22_GUINumber_RightAlignsDigitsIntoAtlasCells()
+	public void GUINumber_RightAlignsDigitsIntoAtlasCells()
 	{
 		Engine.Reset();
 		GameObject quad = Quad("Digit");
@@ -97,7 +97,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J23_AnimationDebugOutput_ListsEnabledStatesWithFoldedTimes()
+	public void AnimationDebugOutput_ListsEnabledStatesWithFoldedTimes()
 	{
 		Engine.Reset();
 		GameObject go = new GameObject("Debug");
@@ -125,7 +125,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J24_FPSOutput_LogsEveryHundredFrames()
+	public void FPSOutput_LogsEveryHundredFrames()
 	{
 		Engine.Reset();
 		Add<FPSOutput>(new GameObject("Fps"));
@@ -135,7 +135,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J25_HSVInspector_RendersEveryCameraOnAPlaneWithModesAndShaderSwap()
+	public void HSVInspector_RendersEveryCameraOnAPlaneWithModesAndShaderSwap()
 	{
 		Engine.Reset();
 		Camera camera = Add<Camera>(new GameObject("Camera"));
@@ -163,7 +163,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J26_TestAR_RandomColourPressRemovesTheTrackerReleaseLoadsALevel()
+	public void TestAR_RandomColourPressRemovesTheTrackerReleaseLoadsALevel()
 	{
 		Engine.Reset();
 		GameObject arCamera = new GameObject("ARCamera") { tag = "MainCamera" };
@@ -180,7 +180,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J27_TurnOffBehaviour_RemovesTheMeshRendererAndFilter()
+	public void TurnOffBehaviour_RemovesTheMeshRendererAndFilter()
 	{
 		Engine.Reset();
 		GameObject go = Quad("Off");
@@ -192,7 +192,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J28_CreateTextures_RegeneratesOnChangeAndSavesFivePngs()
+	public void CreateTextures_RegeneratesOnChangeAndSavesFivePngs()
 	{
 		Engine.Reset();
 		CreateTextures create = Add<CreateTextures>(new GameObject("Textures"));
@@ -224,7 +224,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J29_FontRenderer_LaysOutTheCharactersWrappedToTheScreenAndWritesAPng()
+	public void FontRenderer_LaysOutTheCharactersWrappedToTheScreenAndWritesAPng()
 	{
 		Engine.Reset();
 		Add<Camera>(new GameObject("Camera") { tag = "MainCamera" });
@@ -246,7 +246,7 @@ public class ToolTests
 	}
 
 	[Fact]
-	public void J30_ScreenUtils_ScalesA480x320LayoutToTheScreen()
+	public void ScreenUtils_ScalesA480x320LayoutToTheScreen()
 	{
 		Engine.Reset();
 		Screen.SetResolution(960, 640, true);
