@@ -13,11 +13,11 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     }
     
     public virtual void FillLight1 (UnityEngine.Texture2D tex) {
-        for (int z = 0; z < tex.height; z = z + 1) {
-            for (int x = 0; x < tex.width; x = x + 1) {
+        for (int z = 0; z < tex.height; z++) {
+            for (int x = 0; x < tex.width; x++) {
                 float width = tex.width;
                 float height = tex.height;
-                var rx = (x) / width;
+                var rx = x / width;
                 var ry = z / height;
                 // rx runs from 0 up to 255/256, so lx climbs from 0 towards 0.5 along x. For
                 // example, at x = 128, rx = 0.5 and lx = sin(pi/4) * 0.5, about 0.354.
@@ -33,12 +33,12 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     }
     
     public virtual void FillLight2 (UnityEngine.Texture2D tex) {
-        for (int z = 0; z < tex.height; z = z + 1) {
-            for (int x = 0; x < tex.width; x = x + 1) {
+        for (int z = 0; z < tex.height; z++) {
+            for (int x = 0; x < tex.width; x++) {
                 float width = tex.width;
                 float height = tex.height;
                 // This is mirrored along x compared with FillLight1, so it is brightest at x = 0.
-                var rx = 1.0f - (x) / width;
+                var rx = 1.0f - x / width;
                 var ry = z / height;
                 var lx = UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f) * 0.5f;
                 var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 64.0f) * 0.15f;
@@ -48,11 +48,11 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     }
     
     public virtual void FillLight3 (UnityEngine.Texture2D tex) {
-        for (int z = 0; z < tex.height; z = z + 1) {
-            for (int x = 0; x < tex.width; x = x + 1) {
+        for (int z = 0; z < tex.height; z++) {
+            for (int x = 0; x < tex.width; x++) {
                 float width = tex.width;
                 float height = tex.height;
-                var rx = 1.0f - (x) / width;
+                var rx = 1.0f - x / width;
                 var ry = z / height;
                 var lx = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(rx * UnityEngine.Mathf.PI / 2.0f), 16.0f) * 0.5f;
                 var ly = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Sin(ry * UnityEngine.Mathf.PI / 2.0f), 32.0f) * 0.1f;
@@ -62,11 +62,11 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     }
     
     public virtual void FillLight4 (UnityEngine.Texture2D tex) {
-        for (int z = 0; z < tex.height; z = z + 1) {
-            for (int x = 0; x < tex.width; x = x + 1) {
+        for (int z = 0; z < tex.height; z++) {
+            for (int x = 0; x < tex.width; x++) {
                 float width = tex.width;
                 float height = tex.height;
-                var rx = (x) / width;
+                var rx = x / width;
                 // The vertical term is flipped here, so the highlight sits at the bottom row, z =
                 // 0.
                 var ry = 1.0f - z / height;
@@ -78,8 +78,8 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     }
     
     public virtual void FillLight5 (UnityEngine.Texture2D tex) {
-        for (int z = 0; z < tex.height; z = z + 1) {
-            for (int x = 0; x < tex.width; x = x + 1) {
+        for (int z = 0; z < tex.height; z++) {
+            for (int x = 0; x < tex.width; x++) {
                 float width = tex.width;
                 float height = tex.height;
                 // 3.926991 is 5*pi/4, so rx rises to 1 at x = 0.4 * width and then falls back. It
@@ -94,8 +94,8 @@ public partial class CreateTextures : UnityEngine.MonoBehaviour
     }
     
     public virtual void FillLight6 (UnityEngine.Texture2D tex) {
-        for (int z = 0; z < tex.height; z = z + 1) {
-            for (int x = 0; x < tex.width; x = x + 1) {
+        for (int z = 0; z < tex.height; z++) {
+            for (int x = 0; x < tex.width; x++) {
                 float width = tex.width;
                 float height = tex.height;
                 var rx = UnityEngine.Mathf.Sin(3.926991f * x / width);
