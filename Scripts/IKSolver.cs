@@ -96,9 +96,8 @@ public class IKSolver {
             Vector3 vPlaneNormal = Vector3.Cross(vKneeDir, vAxis);
             // r is vKneeDir with its component along the axis removed.
             Vector3 r = Vector3.Cross(vAxis, vPlaneNormal);
-            float ab = fThigh*fThigh - fDistHip*fDistHip;
-            float axis = Mathf.Sqrt(ab);
-            pKnee += axis * r.normalized;
+            float fDistAxis = Mathf.Sqrt(fThigh*fThigh - fDistHip*fDistHip);
+            pKnee += fDistAxis * r.normalized;
         }
         return pKnee;
     }
